@@ -1,0 +1,27 @@
+using System;
+using System.Collections;
+using Selsania.Flux.Core.Extensions;
+using Selsania.Flux.Core.Extensions.Codons;
+using Selsania.Flux.Core.Extensions.XmlCodons;
+
+
+namespace Selsania.Flux.Core.Codons.SimpleCodons
+{
+
+	[XmlCodonName("String")]
+	public class StringCodon : AbstractCodon
+	{
+
+        [XmlCodon("value")]
+        string value = "";
+
+		public override object BuildItem(object owner, ArrayList subItems)
+		{
+            string s = value;
+
+            return s;
+		}
+
+	}
+
+}

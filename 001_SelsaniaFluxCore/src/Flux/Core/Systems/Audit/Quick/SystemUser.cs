@@ -1,0 +1,14 @@
+using Selsania.Flux.Core.Security;
+
+namespace Selsania.Flux.Core.Systems.Audit.Quick
+{
+	public class SystemUser : BaseAuditUser
+	{
+		
+		public SystemUser()
+		{
+			this._UserID = -1;
+			this._UserName = "System user";
+		}
+	}
+}

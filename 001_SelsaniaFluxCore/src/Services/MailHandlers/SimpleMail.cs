@@ -1,0 +1,33 @@
+using System.Net;
+using System.Net.Mail;
+using System.Net.Mime;
+using Selsania.Flux.Core.Services.Configuration;
+
+namespace Selsania.Flux.Core.Services.MailHandlers
+{
+    public class SimpleMail : IMailHandler
+    {
+        public void SendMail(StandardMailMessage mm)
+        {
+            var message = new MailMessage();
+            message.From = new MailAddress(mm.From);
+            message.To.Add(mm.To);
+            if (mm.CC != "") message.CC.Add(mm.CC);
+            if (mm.BCC != "") message.Bcc.Add(mm.BCC);
+
+            message.Subject = mm.Subject;
+            message.Body = mm.Body;
+            message.IsBodyHtml = mm.BodyIsHtml;
+
+            var client = new SmtpClient(FluxConfig.MailServer);
+
+            if (FluxConfig.MailUsername != "")
+            {
+                var netcred = new NetworkCredential(FluxConfig.MailUsername, FluxConfig.MailPassword);
+                client.Credentials = netcred;
+            }
+
+            client.Send(message);
+        }
+    }
+}
