@@ -4,7 +4,6 @@ using System.Collections.Generic;
 using System.Data.SqlClient;
 using Selsania.Flux.Core.Data;
 using Selsania.Flux.Core.Systems.Registry;
-using Selsania.Flux.Core.Systems.Logging;
 using System.Web.Security;
 
 namespace Selsania.Flux.Core.Systems.Security

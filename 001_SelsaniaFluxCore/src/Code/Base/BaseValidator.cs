@@ -1,4 +1,3 @@
-using Selsania.Flux.Core.Services.Resources;
 
 namespace Selsania.Flux.Core.UI.Controls.Base {
 	public class BaseValidator : System.Web.UI.WebControls.BaseValidator {

@@ -7,7 +7,6 @@ using System.Web.UI;
 using System.Web.UI.WebControls;
 using System.Security.Permissions;
 using Selsania.Flux.Core;
-using Selsania.Flux.Core.Services.Resources;
 using Selsania.Flux.Core.Services.Security;
 using Selsania.Flux.Core.UI.Controls.Base;
 using Selsania.Flux.Core.Data;

@@ -1,8 +1,6 @@
 using System.Data;
 using System.Data.SqlClient;
 using Selsania.Flux.Core;
-using Selsania.Flux.Core.Services.Resources;
-using Selsania.Flux.Core.Services.Logging;
 using Selsania.Flux.Core.Services.Configuration;
 
 namespace Selsania.Flux.Core.Data {

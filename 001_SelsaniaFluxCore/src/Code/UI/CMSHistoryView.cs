@@ -4,7 +4,6 @@ using System.Web.UI;
 using System.Web.UI.WebControls;
 using System.Web.UI.HtmlControls;
 using Selsania.Flux.Core.Systems.CMS;
-using Selsania.Flux.Core.UI.Pages;
 
 namespace Selsania.Flux.Core.UI.CMS {
 	public abstract class CMSHistoryView : AdministrationModulePage {

@@ -1,7 +1,6 @@
 using System;
 using System.Data.SqlClient;
 
-using Selsania.Flux.Core.Systems.CMS.DataManagers;
 
 namespace Selsania.Flux.Core.UI.CMS
 {

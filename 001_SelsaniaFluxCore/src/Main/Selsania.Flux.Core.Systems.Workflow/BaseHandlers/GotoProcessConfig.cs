@@ -6,7 +6,6 @@ using System.Web.UI.HtmlControls;
 
 using System.Collections;
 
-using Selsania.Flux.Core.Systems.Security.Bases;
 
 using Selsania.Flux.Core.Extensions;
 using Selsania.Flux.Core.Extensions.Codons;

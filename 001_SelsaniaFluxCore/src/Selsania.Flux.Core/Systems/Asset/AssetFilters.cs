@@ -1,3 +1,5 @@
+using Selsania.Flux.Core.Extensions;
+
 namespace Selsania.Flux.Core.Systems.Asset
 {
     public class AssetFilters

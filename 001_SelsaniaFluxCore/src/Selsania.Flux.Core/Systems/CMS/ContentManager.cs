@@ -4,7 +4,6 @@ using System.Data.SqlClient;
 using Selsania.Flux.Core.Data;
 using System.Collections.Generic;
 using Selsania.Flux.Core.Extensions;
-using Selsania.Flux.Core.Security;
 using Selsania.Flux.Core.Systems.CMS.DataTaxonomy;
 using Selsania.Flux.Core.Systems.Workflow;
 using Selsania.Flux.Core.Systems.CMS.TemplateGallery;

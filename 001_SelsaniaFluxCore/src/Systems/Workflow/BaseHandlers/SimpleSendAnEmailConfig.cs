@@ -1,12 +1,10 @@
 using Selsania.Flux.Core.Systems.Workflow.Interfaces;
 using Selsania.Flux.Core.Services.Security;
-using Selsania.Flux.Core.Services.Encryption;
 using System.Web.UI;
 using System.Collections;
 using Selsania.Flux.Core.Services.XML;
 using System.Web.UI.WebControls;
 using Selsania.Flux.Core.UI.Controls;
-using Selsania.Flux.Core.Services.Mail;
 
 namespace Selsania.Flux.Core.Systems.Workflow.BaseHandlers {
 	public class SimpleSendAnEmailConfig : IWorkflowHandlerMethodConfig {

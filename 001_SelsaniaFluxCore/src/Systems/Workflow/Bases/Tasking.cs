@@ -3,7 +3,6 @@ using System.Data;
 using Selsania.Flux.Core.Data;
 using Selsania.Flux.Core.Systems.Workflow.Enums;
 using Selsania.Flux.Core.Systems.Workflow.Info;
-using Selsania.Flux.Core.Systems.Workflow.Engine;
 
 namespace Selsania.Flux.Core.Systems.Workflow.Bases
 {

@@ -2,7 +2,6 @@ using System;
 using System.Collections;
 using Selsania.Flux.Core.Extensions;
 using Selsania.Flux.Core.Extensions.Codons;
-using Selsania.Flux.Core.Extensions.XmlCodons;
 
 
 namespace Selsania.Flux.Core.Codons.SimpleCodons

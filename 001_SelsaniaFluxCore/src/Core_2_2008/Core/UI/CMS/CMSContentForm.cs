@@ -4,7 +4,6 @@ using System.Web.UI;
 using System.Web.UI.HtmlControls;
 using System.Web.UI.WebControls;
 
-using Selsania.Flux.Core.Systems.Permissions;
 using Selsania.Flux.Core.Systems.CMS;
 using Selsania.Flux.Core.Systems.Audit.Quick;
 

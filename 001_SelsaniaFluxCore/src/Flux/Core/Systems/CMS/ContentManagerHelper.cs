@@ -1,8 +1,6 @@
 using Selsania.Flux.Core;
 using Selsania.Flux.Core.Collections;
 using Selsania.Flux.Core.Systems;
-using Selsania.Flux.Core.Systems.Database;
-using Selsania.Flux.Core.Systems.GlobalCache;
 using Selsania.Flux.Core.Data;
 
 namespace Selsania.Flux.Core.Systems.CMS

@@ -2,9 +2,7 @@ using System;
 
 using Selsania.Flux.Core.Systems;
 using Selsania.Flux.Core.Systems.Audit;
-using Selsania.Flux.Core.Systems.Entity;
 using Selsania.Flux.Core.Systems.CMS;
-using Selsania.Flux.Core.Systems.Project;
 using Selsania.Flux.Core.Data;
 
 namespace Selsania.Flux.Core.UI.CMS

@@ -2,7 +2,6 @@ using System;
 using System.Data;
 
 using Selsania.Flux.Core.Data;
-using Selsania.Flux.Core.Services.Data;
 
 namespace Selsania.Flux.Core.Systems.Security
 {

@@ -6,7 +6,7 @@ using Selsania.Flux.Core.UI.Controls.Base;
 
 namespace Selsania.Flux.Core.UI.Controls
 {
-    public class ContentLinkValidator : BaseValidator
+    public class ContentLinkValidator : Base.BaseValidator
     {
         protected override void OnPreRender(EventArgs e)
         {

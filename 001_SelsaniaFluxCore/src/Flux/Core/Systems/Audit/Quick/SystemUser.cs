@@ -1,4 +1,3 @@
-using Selsania.Flux.Core.Security;
 
 namespace Selsania.Flux.Core.Systems.Audit.Quick
 {

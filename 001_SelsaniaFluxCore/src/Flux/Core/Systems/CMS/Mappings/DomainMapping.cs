@@ -1,7 +1,6 @@
 using System;
 using System.Data;
 
-using Selsania.Flux.Core.Systems.Database;
 using Selsania.Flux.Core.Data;
 	
 namespace Selsania.Flux.Core.Systems.CMS.Mappings
