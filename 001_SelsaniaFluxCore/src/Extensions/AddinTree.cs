@@ -78,10 +78,10 @@ namespace Selsania.Flux.Core.Extensions
 		private void LoadTree()
 		{
 			this.codonFactory.ImportNamespaces();
-			this.LoadAddinsFrom("~/admin/settings/");
+			this.LoadAddinsFrom("~/admin/Settings/");
 			this.LoadAddinsFrom("~/admin/extensions/");
 			this.LoadAddinsFrom("~/extensions/");
-			this.LoadAddinsFrom("~/settings/");
+			this.LoadAddinsFrom("~/Settings/");
 
 			//Create and enable addin watchers
 			CreateAndEnableAddinWatcher();

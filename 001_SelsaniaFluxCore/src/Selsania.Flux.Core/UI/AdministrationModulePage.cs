@@ -110,7 +110,7 @@ namespace Selsania.Flux.Core.UI
 
             if (CheckFluxConfiguredOnStart)
             {
-                if (System.IO.File.Exists(Server.MapPath(@"~/Settings/Flux.config")) == false)
+                if (System.IO.File.Exists(Server.MapPath(@"~/Settings/Flux.Config")) == false)
                     Response.Redirect(@"~/admin/Setup/Install/default.aspx", true);
             }
 

@@ -315,7 +315,7 @@ namespace Selsania.Flux.Core.Systems.CMS
             try
             {
                 AddinTreeNode node = AddinTree.Tree.GetTreeNodeNoThrow("/Flux/CMS/Settings/");
-                VersionLimit = (int)node.BuildChildItem("VersionLimit",this);
+                VersionLimit = Convert.ToInt32(node.BuildChildItem("VersionLimit",this));
                 ContentObject obj = AdxGetByID(ContentID);
                 ContentType ct = obj.TypeTemplate;
                 if (ct.LimitVersions > 0)

@@ -1,0 +1,11 @@
+namespace Selsania.Flux.Core.Systems.CMS
+{
+    /// <summary>
+    /// Whether a ContentManager honours the embargo dates of content.
+    /// </summary>
+    public enum ContentManagerDateMode
+    {
+        EMBARGO,
+        IGNORE
+    }
+}
