@@ -1,0 +1,8 @@
+<%@ Page Language="C#" %>
+<html>
+<head><title>Selsania Flux</title></head>
+<body>
+	<h1>Selsania Flux</h1>
+	<p>Signed in as: <%= User.Identity.IsAuthenticated ? Server.HtmlEncode(User.Identity.Name) : "nobody" %> (<a href="login.aspx">sign in</a>)</p>
+</body>
+</html>
