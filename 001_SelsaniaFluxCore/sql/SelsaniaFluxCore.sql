@@ -241,6 +241,19 @@ CREATE OR REPLACE FUNCTION coreWFTaskingsPurge(id int) RETURNS void LANGUAGE sql
   DELETE FROM coreWFTaskExitPaths WHERE fk_taskingid = $1;
   DELETE FROM coreWFTasks WHERE fk_taskingid = $1;
   DELETE FROM coreWFTaskings WHERE pk_id = $1 $$;
+CREATE OR REPLACE FUNCTION coreWFTaskingsSave(INOUT id int DEFAULT -1, fk_processid int DEFAULT NULL, taskcaption text DEFAULT NULL, csv_operatorid text DEFAULT NULL, csv_groupid text DEFAULT NULL, getusermethod text DEFAULT NULL, systemtask boolean DEFAULT false, systemexitat int DEFAULT 0, systemexitatunit int DEFAULT 0, activatetaskat int DEFAULT 0, activatetaskatunit int DEFAULT 0, deadlinetaskat int DEFAULT 0, deadlinetaskatunit int DEFAULT 0) LANGUAGE plpgsql AS $$
+#variable_conflict use_variable
+BEGIN
+  IF coalesce(id, -1) <= 0 THEN
+    INSERT INTO coreWFTaskings AS t (fk_processid, taskcaption, csv_operatorid, csv_groupid, getusermethod, systemtask, systemexitat, systemexitatunit, activatetaskat, activatetaskatunit, deadlinetaskat, deadlinetaskatunit)
+      VALUES (fk_processid, taskcaption, csv_operatorid, csv_groupid, getusermethod, systemtask, systemexitat, systemexitatunit, activatetaskat, activatetaskatunit, deadlinetaskat, deadlinetaskatunit) RETURNING t.pk_id INTO id;
+  ELSE
+    UPDATE coreWFTaskings t SET fk_processid = fk_processid, taskcaption = taskcaption, csv_operatorid = csv_operatorid, csv_groupid = csv_groupid, getusermethod = getusermethod, systemtask = systemtask,
+      systemexitat = systemexitat, systemexitatunit = systemexitatunit, activatetaskat = activatetaskat, activatetaskatunit = activatetaskatunit, deadlinetaskat = deadlinetaskat, deadlinetaskatunit = deadlinetaskatunit WHERE t.pk_id = id;
+  END IF;
+END $$;
+CREATE OR REPLACE FUNCTION coreWFTaskingsDeleteByID(id int DEFAULT NULL) RETURNS void LANGUAGE sql AS $$
+  SELECT coreWFTaskingsPurge($1) $$;
 CREATE OR REPLACE FUNCTION coreWFProcessStartGetByProcessID(id int DEFAULT NULL) RETURNS SETOF vWFProcessStart LANGUAGE sql STABLE AS $$
   SELECT * FROM vWFProcessStart WHERE "FK_ProcessID" = id ORDER BY "Rank", "PK_ID" $$;
 CREATE OR REPLACE FUNCTION coreWFProcessStartGetByID(id int DEFAULT NULL) RETURNS SETOF vWFProcessStart LANGUAGE sql STABLE AS $$

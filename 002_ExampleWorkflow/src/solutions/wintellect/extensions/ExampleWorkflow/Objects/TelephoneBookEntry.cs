@@ -18,12 +18,14 @@ namespace Example.Workflow.Objects
         private int _FK_WorkflowDefinition = -1;
 
         public int PK_ID { get { return _PK_ID; } set { _PK_ID = value; } }
-        public string Name { get { return _Name; } }
-        public string Tel { get { return _Tel; } }
+        public string Name { get { return _Name; } set { _Name = value; } }
+        public string Tel { get { return _Tel; } set { _Tel = value; } }
         public int State { get { return _State; } set { _State = value; } }
-        public string Notes { get { return _Notes; } }
-        public string ApprovalHistory { get { return _ApprovalHistory; } }
-        public int FK_WorkflowDefinition { get { return _FK_WorkflowDefinition; } }
+        public string Notes { get { return _Notes; } set { _Notes = value; } }
+        public string ApprovalHistory { get { return _ApprovalHistory; } set { _ApprovalHistory = value; } }
+        public int FK_WorkflowDefinition { get { return _FK_WorkflowDefinition; } set { _FK_WorkflowDefinition = value; } }
+
+        public TelephoneBookEntry() { }
 
         public TelephoneBookEntry(DataRow row)
         {
