@@ -34,12 +34,6 @@ namespace Selsania.Flux.Tests.Host
 			return (T)_Proxy.Run(f, page, query);
 		}
 
-		/// <summary>Processes a whole request through the ASP.NET pipeline and returns the response body.</summary>
-		public string Get(string page, string query = "")
-		{
-			return _Proxy.Get(page, query);
-		}
-
 		public void Dispose()
 		{
 			try { Directory.Delete(AppPath, true); } catch { }
@@ -77,13 +71,6 @@ namespace Selsania.Flux.Tests.Host
 			try { return f.DynamicInvoke(); }
 			catch (System.Reflection.TargetInvocationException e) { throw e.InnerException; }
 			finally { HttpContext.Current = null; }
-		}
-
-		public string Get(string page, string query)
-		{
-			StringWriter w = new StringWriter();
-			HttpRuntime.ProcessRequest(new SimpleWorkerRequest(page, query, w));
-			return w.ToString();
 		}
 	}
 
