@@ -1,7 +1,12 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
+using System.Text;
+using System.Text.RegularExpressions;
+using System.Threading;
 using System.Web;
 using System.Web.Hosting;
+using System.Web.Security;
 using Xunit;
 
 namespace Selsania.Flux.Tests.Host
@@ -32,6 +37,13 @@ namespace Selsania.Flux.Tests.Host
 		public T Run<T>(Func<T> f, string page = "default.aspx", string query = "")
 		{
 			return (T)_Proxy.Run(f, page, query);
+		}
+
+		/// <summary>Requests page?query through the ASP.NET pipeline (signed in as email unless null; form is a url-encoded
+		/// body to post, host the requested host name): { status, Location header, body }.</summary>
+		public PageResult Page(string page, string query = "", string email = null, string form = null, string host = "localhost")
+		{
+			return _Proxy.Page(page, query, email, form, host);
 		}
 
 		public void Dispose()
@@ -72,6 +84,72 @@ namespace Selsania.Flux.Tests.Host
 			catch (System.Reflection.TargetInvocationException e) { throw e.InnerException; }
 			finally { HttpContext.Current = null; }
 		}
+
+		public PageResult Page(string page, string query, string email, string form, string host)
+		{
+			string cookie = email == null ? null : FormsAuthentication.FormsCookieName + "="
+				+ FormsAuthentication.Encrypt(new FormsAuthenticationTicket(email, false, 30));
+			StringWriter output = new StringWriter();
+			PageRequest request = new PageRequest(page, query, output, form, cookie, host);
+			HttpRuntime.ProcessRequest(request);
+			request.Done.WaitOne(120000);
+			request.Result.Body = output.ToString();
+			return request.Result;
+		}
+	}
+
+	[Serializable]
+	public class PageResult
+	{
+		public int Status;
+		public string Location, Body;
+
+		/// <summary>The url-encoded post back of this page's hidden fields with these name/value pairs.</summary>
+		public string PostBack(params string[] fields)
+		{
+			List<string> body = new List<string>();
+			foreach (Match m in Regex.Matches(Body, "<input type=\"hidden\" name=\"([^\"]+)\" id=\"[^\"]*\" value=\"([^\"]*)\""))
+				if (Array.IndexOf(fields, m.Groups[1].Value) % 2 != 0)
+					body.Add(m.Groups[1].Value + "=" + HttpUtility.UrlEncode(HttpUtility.HtmlDecode(m.Groups[2].Value)));
+			for (int i = 0; i < fields.Length; i += 2)
+				body.Add(fields[i] + "=" + HttpUtility.UrlEncode(fields[i + 1]));
+			return string.Join("&", body);
+		}
+	}
+
+	internal class PageRequest : SimpleWorkerRequest
+	{
+		private readonly byte[] _Form;
+		private readonly string _Cookie, _Host;
+		public readonly ManualResetEvent Done = new ManualResetEvent(false);
+		public readonly PageResult Result = new PageResult();
+
+		public PageRequest(string page, string query, TextWriter output, string form, string cookie, string host) : base(page, query, output)
+		{
+			_Form = form == null ? null : Encoding.UTF8.GetBytes(form);
+			_Cookie = cookie;
+			_Host = host;
+		}
+
+		public override string GetHttpVerbName() { return _Form == null ? "GET" : "POST"; }
+		public override string GetServerName() { return _Host; }
+		public override byte[] GetPreloadedEntityBody() { return _Form; }
+		public override bool IsEntireEntityBodyIsPreloaded() { return true; }
+		public override string GetKnownRequestHeader(int index)
+		{
+			switch (index)
+			{
+				case HeaderContentType: return _Form == null ? null : "application/x-www-form-urlencoded";
+				case HeaderContentLength: return _Form == null ? null : _Form.Length.ToString();
+				case HeaderCookie: return _Cookie;
+				case HeaderHost: return _Host;
+			}
+			return base.GetKnownRequestHeader(index);
+		}
+		public override void SendStatus(int statusCode, string statusDescription) { Result.Status = statusCode; }
+		public override void SendKnownResponseHeader(int index, string value) { if (index == HeaderLocation) Result.Location = value; }
+		public override void SendUnknownResponseHeader(string name, string value) { if (name == "Location") Result.Location = value; }
+		public override void EndOfRequest() { Done.Set(); }
 	}
 
 	[CollectionDefinition("host")]
