@@ -66,7 +66,7 @@ namespace Selsania.Flux.Core.Extensions
 			_CheckUpdatesAtLogin = xml.GetSafe(root, "CheckUpdatesAtLogin", false);
 			_IsCoreAddin = xml.GetSafe(root, "IsCoreAddin", false);
 
-			if (!_LoadExtensions)
+			if (!_LoadExtensions || (_GUID != Guid.Empty && AddinTree.Tree.GetAddin(_GUID) != null))
 				return;
 
 			ArrayList extensions = new ArrayList();

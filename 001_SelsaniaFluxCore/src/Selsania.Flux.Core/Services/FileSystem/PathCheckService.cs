@@ -33,8 +33,8 @@ namespace Selsania.Flux.Core.Services.FileSystem
 		/// <returns>The formatted path</returns>
 		protected string Reformat(string path)
 		{
-			string p = path.Replace("/", @"\");
-			if (p.EndsWith(@"\")) p = p.Substring(0, p.Length - 1);
+			string p = path.Replace('/', Path.DirectorySeparatorChar);
+			if (p.EndsWith(Path.DirectorySeparatorChar.ToString())) p = p.Substring(0, p.Length - 1);
 			return p;
 		}
 
@@ -51,12 +51,11 @@ namespace Selsania.Flux.Core.Services.FileSystem
 			string p = GetRealPath(path);
 
 			// Break into path segments, and traverse each one
-			string[] segments = p.Split('\\');
+			string[] segments = p.Split(Path.DirectorySeparatorChar);
 			string checkPath = "";
 			foreach (string seg in segments)
 			{
-				if (checkPath != "") checkPath += @"\";
-				checkPath += seg;
+				checkPath += seg + Path.DirectorySeparatorChar;
 
 				if (!Directory.Exists(checkPath))
 				{
