@@ -40,10 +40,10 @@ namespace Selsania.Flux.Tests.Host
 		}
 
 		/// <summary>Requests page?query through the ASP.NET pipeline (signed in as email unless null; form is a url-encoded
-		/// body to post, host the requested host name): { status, Location header, body }.</summary>
-		public PageResult Page(string page, string query = "", string email = null, string form = null, string host = "localhost")
+		/// body to post (of contentType, url-encoded by default), host the requested host name): { status, Location header, body }.</summary>
+		public PageResult Page(string page, string query = "", string email = null, string form = null, string host = "localhost", string contentType = null)
 		{
-			return _Proxy.Page(page, query, email, form, host);
+			return _Proxy.Page(page, query, email, form, host, contentType);
 		}
 
 		public void Dispose()
@@ -85,12 +85,12 @@ namespace Selsania.Flux.Tests.Host
 			finally { HttpContext.Current = null; }
 		}
 
-		public PageResult Page(string page, string query, string email, string form, string host)
+		public PageResult Page(string page, string query, string email, string form, string host, string contentType)
 		{
 			string cookie = email == null ? null : FormsAuthentication.FormsCookieName + "="
 				+ FormsAuthentication.Encrypt(new FormsAuthenticationTicket(email, false, 30));
 			StringWriter output = new StringWriter();
-			PageRequest request = new PageRequest(page, query, output, form, cookie, host);
+			PageRequest request = new PageRequest(page, query, output, form, cookie, host, contentType);
 			HttpRuntime.ProcessRequest(request);
 			request.Done.WaitOne(120000);
 			request.Result.Body = output.ToString();
@@ -120,17 +120,23 @@ namespace Selsania.Flux.Tests.Host
 	internal class PageRequest : SimpleWorkerRequest
 	{
 		private readonly byte[] _Form;
-		private readonly string _Cookie, _Host;
+		private readonly string _Cookie, _Host, _Page, _ContentType;
 		public readonly ManualResetEvent Done = new ManualResetEvent(false);
 		public readonly PageResult Result = new PageResult();
 
-		public PageRequest(string page, string query, TextWriter output, string form, string cookie, string host) : base(page, query, output)
+		public PageRequest(string page, string query, TextWriter output, string form, string cookie, string host, string contentType) : base(page, query, output)
 		{
 			_Form = form == null ? null : Encoding.UTF8.GetBytes(form);
 			_Cookie = cookie;
 			_Host = host;
+			_Page = page;
+			_ContentType = contentType ?? "application/x-www-form-urlencoded";
 		}
 
+		// SimpleWorkerRequest takes what follows the first '/' as path info: a page in a folder is the file itself
+		public override string GetFilePath() { return "/" + _Page; }
+		public override string GetPathInfo() { return ""; }
+		public override string GetFilePathTranslated() { return Path.Combine(HttpRuntime.AppDomainAppPath, _Page); }
 		public override string GetHttpVerbName() { return _Form == null ? "GET" : "POST"; }
 		public override string GetServerName() { return _Host; }
 		public override byte[] GetPreloadedEntityBody() { return _Form; }
@@ -139,7 +145,7 @@ namespace Selsania.Flux.Tests.Host
 		{
 			switch (index)
 			{
-				case HeaderContentType: return _Form == null ? null : "application/x-www-form-urlencoded";
+				case HeaderContentType: return _Form == null ? null : _ContentType;
 				case HeaderContentLength: return _Form == null ? null : _Form.Length.ToString();
 				case HeaderCookie: return _Cookie;
 				case HeaderHost: return _Host;

@@ -204,6 +204,7 @@ namespace Selsania.Flux.Core.UI.Controls {
 					SortDirectionCommandE(this, CurrentSort, CurrentSortDirection);
 			} else {
 				CurrentSort = e.SortExpression;
+				CurrentSortDirection = DataSortDirection.ASCENDING;
 				if(SortDirectionCommandE != null) 
 					SortDirectionCommandE(this, CurrentSort, CurrentSortDirection);
 			}
