@@ -26,6 +26,7 @@ namespace Selsania.Flux.Core.Systems.CMS
         private string _XMLData = "";
         private ContentObjectStatus _WorkflowStatus = ContentObjectStatus.CHECKEDIN;
         private int _FK_CheckedOutTo = -1;
+        private int _VersionNumber = -1;
         private List<int> _DataTaxonomyCategories = new List<int>();
 
         public int PK_ID
@@ -115,6 +116,11 @@ namespace Selsania.Flux.Core.Systems.CMS
             get { return _FK_CheckedOutTo; }
         }
 
+        public int VersionNumber
+        {
+            get { return _VersionNumber; }
+        }
+
         public List<int> DataTaxonomyCategories
         {
             get { return _DataTaxonomyCategories; }
@@ -153,6 +159,7 @@ namespace Selsania.Flux.Core.Systems.CMS
             _XMLData = SQLUtility.DBNull(row["XMLData"], "");
             _WorkflowStatus = (ContentObjectStatus)SQLUtility.DBNull(row["WorkflowStatus"], 0);
             _FK_CheckedOutTo = SQLUtility.DBNull(row["FK_CheckedOutTo"], -1);
+            _VersionNumber = SQLUtility.DBNull(row["VersionNumber"], -1);
             foreach (string id in SQLUtility.DBNull(row["DataTaxonomyCategories"], "").Split(','))
             {
                 if (id.Trim() != "")
