@@ -15,7 +15,7 @@ dotnet build stubs/SqlServer -c Release -nologo -v q
 pids=()
 trap 'kill "${pids[@]}" 2>/dev/null; nginx -c "$run/nginx.conf" -s stop 2>/dev/null; exit 0' INT TERM EXIT
 dotnet stubs/SqlServer/bin/Release/net10.0/SqlServerStandIn.dll 14330 & pids+=($!)
-mkdir -p /tmp/flux-mail
+mkdir -p /tmp/flux-mail/cur /tmp/flux-mail/new /tmp/flux-mail/tmp
 /usr/bin/python3 -m aiosmtpd -n -l 127.0.0.1:25 -c aiosmtpd.handlers.Mailbox /tmp/flux-mail & pids+=($!)
 fastcgi-mono-server4 /applications=/:"$root/web" /socket=tcp:127.0.0.1:9000 /printlog=false & pids+=($!)
 cat > "$run/nginx.conf" <<CONF

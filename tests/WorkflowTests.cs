@@ -1,10 +1,12 @@
 using System;
 using System.Linq;
+using System.Web.UI;
 using Selsania.Flux.Core.Systems.Workflow;
 using Selsania.Flux.Core.Systems.Workflow.BaseHandlers;
 using Selsania.Flux.Core.Systems.Workflow.Bases;
 using Selsania.Flux.Core.Systems.Workflow.Enums;
 using Selsania.Flux.Core.Systems.Workflow.Info;
+using Selsania.Flux.Core.Systems.Workflow.Interfaces;
 using Example.Workflow.Objects;
 using Selsania.Flux.Tests.Host;
 using Xunit;
@@ -244,6 +246,31 @@ namespace Selsania.Flux.Tests
 					+ "," + en.GetTaskableOperator(2).OperatorName + "," + en.GetTaskableGroup(1).GroupName + "," + (en.GetTaskableOperator(-5) == null) + (en.GetTaskableGroup(-5) == null);
 			});
 			Assert.Equal("True,True|False,False|True,True|Flux Administrator,admin@flux.local,True,CMS Editors,Flux User,CMS Editors,TrueTrue", result);
+		}
+
+		[Fact]
+		public void GotoProcessConfiguredByItsConfigInvokesTheChosenProcess()
+		{
+			string result = _Host.Run(() =>
+			{
+				int d = NewDefinition();
+				int p1 = NewProcess(d, 1, WorkflowProcessType.PROCESS_NORMAL), p2 = NewProcess(d, 2, WorkflowProcessType.PROCESS_NORMAL);
+				Tasking t = NewTasking(p1, "1", "", "");
+				NewTasking(p2, "2", "", "");
+				WorkflowEngine en = new WorkflowEngine("ExampleWorkflow");
+				IWorkflowHandlerMethodConfig cfg = en.GetConfigObjectForMethod("GotoProcess");
+				cfg.AddFormControls(new Page(), "ExampleWorkflow", d, p1);
+				cfg.DeSerialise("<Config><GotoProcessID>" + p2 + "</GotoProcessID></Config>");
+				TaskExitPath ep = NewExitPath(t.PK_ID, "", "");
+				new ExitActions().Save(new ExitAction { FK_ExitPathID = ep.PK_ID, Rank = 1, Method = "GotoProcess", PropertyBag = cfg.Serialise() });
+				en.BeginProcessing(d, -d, "x");
+				en.ProcessExitAction(new Tasks().GetNonSystemTasksFor("ExampleWorkflow", -d).Single().PK_ID, ep.PK_ID);
+				Task moved = new Tasks().GetNonSystemTasksFor("ExampleWorkflow", -d).Single();
+				en.ClearProcessingFor(-d);
+				new Definitions().DeleteByID(d);
+				return (moved.FK_ProcessID == p2) + "," + moved.FK_ForOperatorID;
+			});
+			Assert.Equal("True,2", result);
 		}
 	}
 }
