@@ -1,4 +1,10 @@
 <%@ Page Language="C#" %>
+<script runat="server">
+	void Page_Load(object sender, EventArgs e)
+	{
+		new Selsania.Flux.Core.Systems.URLRewriter.Rewriter().RewriteFromHome(Context);
+	}
+</script>
 <html>
 <head><title>Selsania Flux</title></head>
 <body>

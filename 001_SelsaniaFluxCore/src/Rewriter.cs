@@ -59,7 +59,7 @@ namespace Selsania.Flux.Core.Systems.URLRewriter
             string queryString = app.Request.ServerVariables["QUERY_STRING"];
 
             if (reqPath.StartsWith(appPath, true, null))
-                reqPath = reqPath.Substring(appPath.Length);
+                reqPath = reqPath.Substring(appPath.TrimEnd('/').Length);
 
             string filename = app.Server.MapPath(app.Request.Path);
 
@@ -107,6 +107,7 @@ namespace Selsania.Flux.Core.Systems.URLRewriter
                     templatePath += query;
 
                     app.Context.RewritePath(ResolveUrl( app.Request.ApplicationPath, templatePath), false);
+                    return;
                 }
             }
 
@@ -133,6 +134,7 @@ namespace Selsania.Flux.Core.Systems.URLRewriter
                 templatePath += query;
 
                 app.Context.RewritePath(ResolveUrl(app.Request.ApplicationPath, templatePath), false);
+                return;
             }
             
 
