@@ -35,6 +35,10 @@ namespace Selsania.Flux.Tests
 			PageResult refused = _Host.Page(Example, "", "user@flux.local");
 			Assert.Equal(403, refused.Status);
 			Assert.DoesNotContain("GridTab", refused.Body);
+			string config = System.IO.Path.Combine(_Host.AppPath, "Settings", "Flux.Config");
+			System.IO.File.Move(config, config + ".off");
+			try { Assert.EndsWith("/admin/Setup/Install/default.aspx", _Host.Page(Example, "", Admin).Location); }
+			finally { System.IO.File.Move(config + ".off", config); }
 		}
 
 		[Fact]
