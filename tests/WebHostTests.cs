@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Specialized;
+using System.Data.SqlClient;
 using System.Net;
 using System.Text;
 using System.Text.RegularExpressions;
@@ -40,6 +41,16 @@ namespace Selsania.Flux.Tests
 			return Encoding.UTF8.GetString(client.UploadValues(url, fields));
 		}
 
+		/// <summary>Runs sql on the started application's database (web/Settings/Flux.Config's MainDSN).</summary>
+		private static void AppSql(string sql)
+		{
+			using (SqlConnection conn = new SqlConnection("Data Source=127.0.0.1,14330;Initial Catalog=flux;User ID=flux;Password=flux"))
+			{
+				conn.Open();
+				new SqlCommand(sql, conn).ExecuteNonQuery();
+			}
+		}
+
 		[Fact]
 		public void SuperUserSignsInAtTheRunningHostAndAWrongPasswordIsRefused()
 		{
@@ -49,6 +60,17 @@ namespace Selsania.Flux.Tests
 			string refused = SignIn(new CookieClient(), "admin@flux.local", "wrong");
 			Assert.Contains("Unknown e-mail address or password.", refused);
 			Assert.Contains("name=\"Password\"", refused);
+
+			// a node with no published version, on a mapped host, answers 404 through the Template page
+			string name = "d" + Guid.NewGuid().ToString("N"), host = name + ".example";
+			AppSql(String.Format("SELECT coreCMSMapSave(-1, '{0}', (coreCmsCreateNew(fk_stypeid => 'page', nodename => '{1}', useridowner => 1)).cid, -1)", host, name));
+			HttpWebRequest draft = (HttpWebRequest)WebRequest.Create(Environment.GetEnvironmentVariable("FLUX_URL") + name + ".aspx");
+			draft.Host = host;
+			HttpStatusCode status;
+			try { status = ((HttpWebResponse)draft.GetResponse()).StatusCode; }
+			catch (WebException ex) { status = ((HttpWebResponse)ex.Response).StatusCode; }
+			AppSql(String.Format("SELECT coreCmsDelete(fk_homepage), coreCMSMapDelete(pk_id) FROM coreCmsMappings WHERE domain = '{0}'", host));
+			Assert.Equal(HttpStatusCode.NotFound, status);
 		}
 	}
 }

@@ -8,7 +8,7 @@
 		int id;
 		int.TryParse(Request.QueryString["nodeid"], out id);
 		Node = ContentQuery.GetByID(id);
-		if (Node == null) throw new HttpException(404, "Not found");
+		if (Node == null) { Response.StatusCode = 404; Response.End(); }
 	}
 </script>
 <html>
