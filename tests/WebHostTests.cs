@@ -41,7 +41,7 @@ namespace Selsania.Flux.Tests
 			return Encoding.UTF8.GetString(client.UploadValues(url, fields));
 		}
 
-		/// <summary>Runs sql on the started application's database (web/Settings/Flux.Config's MainDSN).</summary>
+		/// <summary>Runs sql on the started application's database (the MainDSN written in web/Settings/Flux.Config).</summary>
 		private static void AppSql(string sql)
 		{
 			using (SqlConnection conn = new SqlConnection("Data Source=127.0.0.1,14330;Initial Catalog=flux;User ID=flux;Password=flux"))
