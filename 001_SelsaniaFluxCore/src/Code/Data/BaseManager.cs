@@ -9,6 +9,7 @@ namespace Selsania.Flux.Core.Data {
 		protected bool bEstablishedConnection = false;
 		protected System.Data.SqlClient.SqlTransaction ThisTransaction = null;
 		protected bool bStartedTransaction = false;
+		protected bool bRollbackRequested = false; // a nested method asked for a rollback, so the outermost end must not commit
 
 		protected int iConnectionCount = 0; // this is a connection refcount (for those super clever methods that call multiple methods in this class)
 		protected int iTransactionCount = 0; // this is a transaction refcount (for those super clever methods that call multiple methods in this class)
@@ -56,12 +57,14 @@ namespace Selsania.Flux.Core.Data {
 
 			if(bStartedTransaction) {
 				if(ThisTransaction != null) {
+					if(mode == EndTransactionMode.ROLLBACK) bRollbackRequested = true;
                     if(iTransactionCount > 0) return;
 
-					if(mode == EndTransactionMode.COMMIT)
+					if(mode == EndTransactionMode.COMMIT && !bRollbackRequested)
 						ThisTransaction.Commit();
 					else
 						ThisTransaction.Rollback();
+					bRollbackRequested = false;
 
 					ThisTransaction.Dispose();
 					ThisTransaction = null;

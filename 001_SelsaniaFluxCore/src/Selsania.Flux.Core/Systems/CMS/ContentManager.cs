@@ -315,7 +315,8 @@ namespace Selsania.Flux.Core.Systems.CMS
             try
             {
                 AddinTreeNode node = AddinTree.Tree.GetTreeNodeNoThrow("/Flux/CMS/Settings/");
-                VersionLimit = Convert.ToInt32(node.BuildChildItem("VersionLimit",this));
+                if (node != null && node.Children["VersionLimit"] != null)
+                    VersionLimit = Convert.ToInt32(node.BuildChildItem("VersionLimit",this));
                 ContentObject obj = AdxGetByID(ContentID);
                 ContentType ct = obj.TypeTemplate;
                 if (ct.LimitVersions > 0)
@@ -370,7 +371,8 @@ namespace Selsania.Flux.Core.Systems.CMS
                 cmd.Parameters.Add(SQLUtility.ParameterIn("@cid", SqlDbType.Int, 4, ContentID));
                 cmd.Parameters.Add(SQLUtility.ParameterIn("@newparent", SqlDbType.Int, 4, NewParentID));
                 cmd.ExecuteNonQuery();
-                RewritePaths(NewParentID);
+                if (!RewritePaths(NewParentID))
+                    throw new Exception("Couldn't re-write paths");
                 
                 EndTransaction(EndTransactionMode.COMMIT);
                 ReleaseConnection();
@@ -387,6 +389,7 @@ namespace Selsania.Flux.Core.Systems.CMS
                     ReleaseConnection();
                 }
                 catch { }
+                throw;
             }
         }
 

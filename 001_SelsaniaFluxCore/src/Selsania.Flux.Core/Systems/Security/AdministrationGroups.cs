@@ -136,7 +136,7 @@ namespace Selsania.Flux.Core.Systems.Security
             cmd.Parameters.Add(Selsania.Flux.Core.Data.SQLUtility.ParameterIn("@groupname", System.Data.SqlDbType.NVarChar, 200, group.GroupName));
 			cmd.ExecuteNonQuery();
 			this.ReleaseConnection();
-			if (group.PK_ID == -1) group.PK_ID = (int)pkid.Value;
+			if (group.PK_ID <= 0) group.PK_ID = (int)pkid.Value;
 			return group.PK_ID;
 		}
 

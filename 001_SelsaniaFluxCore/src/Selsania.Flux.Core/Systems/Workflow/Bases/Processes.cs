@@ -123,7 +123,7 @@ namespace Selsania.Flux.Core.Systems.Workflow.Bases
 			cmd.Parameters.Add(Selsania.Flux.Core.Data.SQLUtility.ParameterIn("@Rank", System.Data.SqlDbType.Int, 4, process.Rank));
 			cmd.ExecuteNonQuery();
 			this.ReleaseConnection();
-			if (process.PK_ID == -1) process.PK_ID = (int)pkid.Value;
+			if (process.PK_ID <= 0) process.PK_ID = (int)pkid.Value;
 			return process.PK_ID;
 		}
         #endregion
