@@ -37,11 +37,17 @@ namespace Selsania.Flux.Core.Systems.Security
             DataTable ResultSet = new DataTable();
 
             EstablishConnection();
-            SqlDataAdapter DataCommand = CreateDataAdapter("coreAdminUserGetAll");
-            DataCommand.SelectCommand.Parameters.Add(SQLUtility.ParameterIn("@SortExpression", SqlDbType.NVarChar, 50, order.ToString()));
-            DataCommand.SelectCommand.Parameters.Add(SQLUtility.ParameterIn("@SortDirection", SqlDbType.Int, 4, (int)direction));
-            DataCommand.Fill(ResultSet);
-            ReleaseConnection();
+            try
+            {
+                SqlDataAdapter DataCommand = CreateDataAdapter("coreAdminUserGetAll");
+                DataCommand.SelectCommand.Parameters.Add(SQLUtility.ParameterIn("@SortExpression", SqlDbType.NVarChar, 50, order.ToString()));
+                DataCommand.SelectCommand.Parameters.Add(SQLUtility.ParameterIn("@SortDirection", SqlDbType.Int, 4, (int)direction));
+                DataCommand.Fill(ResultSet);
+            }
+            finally
+            {
+                ReleaseConnection();
+            }
 
             List<AdministrationUser> users = new List<AdministrationUser>();
             
@@ -56,10 +62,16 @@ namespace Selsania.Flux.Core.Systems.Security
             DataTable ResultSet = new DataTable();
 
             EstablishConnection();
-            SqlDataAdapter DataCommand = CreateDataAdapter("coreAdminUserGetAllInGroup");
-            DataCommand.SelectCommand.Parameters.Add(SQLUtility.ParameterIn("@id", SqlDbType.Int, 4, GroupID));
-            DataCommand.Fill(ResultSet);
-            ReleaseConnection();
+            try
+            {
+                SqlDataAdapter DataCommand = CreateDataAdapter("coreAdminUserGetAllInGroup");
+                DataCommand.SelectCommand.Parameters.Add(SQLUtility.ParameterIn("@id", SqlDbType.Int, 4, GroupID));
+                DataCommand.Fill(ResultSet);
+            }
+            finally
+            {
+                ReleaseConnection();
+            }
 
             List<AdministrationUser> users = new List<AdministrationUser>();
 
@@ -74,10 +86,16 @@ namespace Selsania.Flux.Core.Systems.Security
             DataTable ResultSet = new DataTable();
 
             EstablishConnection();
-            SqlDataAdapter DataCommand = CreateDataAdapter("coreAdminUserGetByID");
-            DataCommand.SelectCommand.Parameters.Add(SQLUtility.ParameterIn("@id", SqlDbType.Int, 4, ID));
-            DataCommand.Fill(ResultSet);
-            ReleaseConnection();
+            try
+            {
+                SqlDataAdapter DataCommand = CreateDataAdapter("coreAdminUserGetByID");
+                DataCommand.SelectCommand.Parameters.Add(SQLUtility.ParameterIn("@id", SqlDbType.Int, 4, ID));
+                DataCommand.Fill(ResultSet);
+            }
+            finally
+            {
+                ReleaseConnection();
+            }
 
             if (ResultSet == null)
                 return null;
@@ -93,10 +111,16 @@ namespace Selsania.Flux.Core.Systems.Security
             DataTable ResultSet = new DataTable();
 
             EstablishConnection();
-            SqlDataAdapter DataCommand = CreateDataAdapter("coreAdminUserGetByEmail");
-            DataCommand.SelectCommand.Parameters.Add(SQLUtility.ParameterIn("@email", SqlDbType.NVarChar, 300, EmailAddress));
-            DataCommand.Fill(ResultSet);
-            ReleaseConnection();
+            try
+            {
+                SqlDataAdapter DataCommand = CreateDataAdapter("coreAdminUserGetByEmail");
+                DataCommand.SelectCommand.Parameters.Add(SQLUtility.ParameterIn("@email", SqlDbType.NVarChar, 300, EmailAddress));
+                DataCommand.Fill(ResultSet);
+            }
+            finally
+            {
+                ReleaseConnection();
+            }
 
             if (ResultSet == null)
                 return null;
@@ -112,10 +136,16 @@ namespace Selsania.Flux.Core.Systems.Security
             DataTable ResultSet = new DataTable();
 
             EstablishConnection();
-            SqlDataAdapter DataCommand = CreateDataAdapter("coreAdminUserGetByNT");
-            DataCommand.SelectCommand.Parameters.Add(SQLUtility.ParameterIn("@NTName", SqlDbType.NVarChar, 200, NTName));
-            DataCommand.Fill(ResultSet);
-            ReleaseConnection();
+            try
+            {
+                SqlDataAdapter DataCommand = CreateDataAdapter("coreAdminUserGetByNT");
+                DataCommand.SelectCommand.Parameters.Add(SQLUtility.ParameterIn("@NTName", SqlDbType.NVarChar, 200, NTName));
+                DataCommand.Fill(ResultSet);
+            }
+            finally
+            {
+                ReleaseConnection();
+            }
 
             if (ResultSet == null)
                 return null;
@@ -132,11 +162,17 @@ namespace Selsania.Flux.Core.Systems.Security
             DataTable ResultSet = new DataTable();
 
             EstablishConnection();
-            SqlDataAdapter DataCommand = CreateDataAdapter("coreAdminUserGetByFormCredentials");
-            DataCommand.SelectCommand.Parameters.Add(SQLUtility.ParameterIn("@email", SqlDbType.NVarChar, 300, email));
-            DataCommand.SelectCommand.Parameters.Add(SQLUtility.ParameterIn("@phash", SqlDbType.NVarChar, 40, pHash));
-            DataCommand.Fill(ResultSet);
-            ReleaseConnection();
+            try
+            {
+                SqlDataAdapter DataCommand = CreateDataAdapter("coreAdminUserGetByFormCredentials");
+                DataCommand.SelectCommand.Parameters.Add(SQLUtility.ParameterIn("@email", SqlDbType.NVarChar, 300, email));
+                DataCommand.SelectCommand.Parameters.Add(SQLUtility.ParameterIn("@phash", SqlDbType.NVarChar, 40, pHash));
+                DataCommand.Fill(ResultSet);
+            }
+            finally
+            {
+                ReleaseConnection();
+            }
 
             if (ResultSet == null)
                 return null;
@@ -152,13 +188,19 @@ namespace Selsania.Flux.Core.Systems.Security
             EstablishConnection();
             SqlCommand DataCommand = CreateSqlCommand("coreAdminUserSave");
             SqlParameter idParam = SQLUtility.ParameterInOut("@PK_ID", SqlDbType.Int, 4, User.PK_ID);
-            DataCommand.Parameters.Add(idParam);
-            DataCommand.Parameters.Add(SQLUtility.ParameterIn("@EmailAddress", SqlDbType.NVarChar, 300, User.EMailAddress));
-            DataCommand.Parameters.Add(SQLUtility.ParameterIn("@NT_Username", SqlDbType.NVarChar, 200, User.NT_Username));
-            DataCommand.Parameters.Add(SQLUtility.ParameterIn("@RealName", SqlDbType.NVarChar, 200, User.RealName));
-            DataCommand.Parameters.Add(SQLUtility.ParameterIn("@IsSuperUser", SqlDbType.Bit, 1, User.IsSuperUser));
-            DataCommand.ExecuteNonQuery();
-            ReleaseConnection();
+            try
+            {
+                DataCommand.Parameters.Add(idParam);
+                DataCommand.Parameters.Add(SQLUtility.ParameterIn("@EmailAddress", SqlDbType.NVarChar, 300, User.EMailAddress));
+                DataCommand.Parameters.Add(SQLUtility.ParameterIn("@NT_Username", SqlDbType.NVarChar, 200, User.NT_Username));
+                DataCommand.Parameters.Add(SQLUtility.ParameterIn("@RealName", SqlDbType.NVarChar, 200, User.RealName));
+                DataCommand.Parameters.Add(SQLUtility.ParameterIn("@IsSuperUser", SqlDbType.Bit, 1, User.IsSuperUser));
+                DataCommand.ExecuteNonQuery();
+            }
+            finally
+            {
+                ReleaseConnection();
+            }
 
             if (User.PK_ID == -1)
                 User.PK_ID = (int)idParam.Value;
@@ -174,11 +216,17 @@ namespace Selsania.Flux.Core.Systems.Security
             string pHash = FormsAuthentication.HashPasswordForStoringInConfigFile(PlainTextPassword, "sha1");
 
             EstablishConnection();
-            SqlCommand DataCommand = CreateSqlCommand("coreAdminUserSetPassword");
-            DataCommand.Parameters.Add(SQLUtility.ParameterIn("@id", SqlDbType.Int, 4, PK_ID));
-            DataCommand.Parameters.Add(SQLUtility.ParameterIn("@phash", SqlDbType.NVarChar, 40, pHash));
-            DataCommand.ExecuteNonQuery();
-            ReleaseConnection();
+            try
+            {
+                SqlCommand DataCommand = CreateSqlCommand("coreAdminUserSetPassword");
+                DataCommand.Parameters.Add(SQLUtility.ParameterIn("@id", SqlDbType.Int, 4, PK_ID));
+                DataCommand.Parameters.Add(SQLUtility.ParameterIn("@phash", SqlDbType.NVarChar, 40, pHash));
+                DataCommand.ExecuteNonQuery();
+            }
+            finally
+            {
+                ReleaseConnection();
+            }
 
             return true;
         }
@@ -189,10 +237,16 @@ namespace Selsania.Flux.Core.Systems.Security
                 return false;
 
             EstablishConnection();
-            SqlCommand DataCommand = CreateSqlCommand("coreAdminUserDeleteByID");
-            DataCommand.Parameters.Add(SQLUtility.ParameterIn("@id", SqlDbType.Int, 4, PK_ID));
-            DataCommand.ExecuteNonQuery();
-            ReleaseConnection();
+            try
+            {
+                SqlCommand DataCommand = CreateSqlCommand("coreAdminUserDeleteByID");
+                DataCommand.Parameters.Add(SQLUtility.ParameterIn("@id", SqlDbType.Int, 4, PK_ID));
+                DataCommand.ExecuteNonQuery();
+            }
+            finally
+            {
+                ReleaseConnection();
+            }
 
             return true;
         }

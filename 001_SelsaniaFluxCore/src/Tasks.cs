@@ -36,11 +36,17 @@ namespace Selsania.Flux.Core.Systems.Scheduler
             DataTable ResultSet = new DataTable();
 
             EstablishConnection();
-            SqlDataAdapter DataCommand = CreateDataAdapter("coreSchedulerGetAll");
-            DataCommand.SelectCommand.Parameters.Add(SQLUtility.ParameterIn("@OrderBy", SqlDbType.Int, 4, (int)order));
-            DataCommand.SelectCommand.Parameters.Add(SQLUtility.ParameterIn("@SortDirection", SqlDbType.Int, 4, (int)direction));
-            DataCommand.Fill(ResultSet);
-            ReleaseConnection();
+            try
+            {
+                SqlDataAdapter DataCommand = CreateDataAdapter("coreSchedulerGetAll");
+                DataCommand.SelectCommand.Parameters.Add(SQLUtility.ParameterIn("@OrderBy", SqlDbType.Int, 4, (int)order));
+                DataCommand.SelectCommand.Parameters.Add(SQLUtility.ParameterIn("@SortDirection", SqlDbType.Int, 4, (int)direction));
+                DataCommand.Fill(ResultSet);
+            }
+            finally
+            {
+                ReleaseConnection();
+            }
 
             List<Task> tasks = new List<Task>();
             
@@ -56,9 +62,15 @@ namespace Selsania.Flux.Core.Systems.Scheduler
             DataTable ResultSet = new DataTable();
 
             EstablishConnection();
-            SqlDataAdapter DataCommand = CreateDataAdapter("coreSchedulerGetAllDue");
-            DataCommand.Fill(ResultSet);
-            ReleaseConnection();
+            try
+            {
+                SqlDataAdapter DataCommand = CreateDataAdapter("coreSchedulerGetAllDue");
+                DataCommand.Fill(ResultSet);
+            }
+            finally
+            {
+                ReleaseConnection();
+            }
 
             List<Task> tasks = new List<Task>();
 
@@ -74,10 +86,16 @@ namespace Selsania.Flux.Core.Systems.Scheduler
             DataTable ResultSet = new DataTable();
 
             EstablishConnection();
-            SqlDataAdapter DataCommand = CreateDataAdapter("coreSchedulerGetByID");
-            DataCommand.SelectCommand.Parameters.Add(SQLUtility.ParameterIn("@PK_ID", SqlDbType.Int, 4, ID));
-            DataCommand.Fill(ResultSet);
-            ReleaseConnection();
+            try
+            {
+                SqlDataAdapter DataCommand = CreateDataAdapter("coreSchedulerGetByID");
+                DataCommand.SelectCommand.Parameters.Add(SQLUtility.ParameterIn("@PK_ID", SqlDbType.Int, 4, ID));
+                DataCommand.Fill(ResultSet);
+            }
+            finally
+            {
+                ReleaseConnection();
+            }
 
             if (ResultSet == null)
                 return null;
@@ -93,18 +111,24 @@ namespace Selsania.Flux.Core.Systems.Scheduler
             EstablishConnection();
             SqlCommand DataCommand = CreateSqlCommand("coreSchedulerSave");
             SqlParameter idParam = SQLUtility.ParameterInOut("@PK_ID", SqlDbType.Int, 4, task.PK_ID);
-            DataCommand.Parameters.Add(idParam);
-            DataCommand.Parameters.Add(SQLUtility.ParameterIn("@TaskName", SqlDbType.NVarChar, 500, task.TaskName));
-            DataCommand.Parameters.Add(SQLUtility.ParameterIn("@ExecuteNext", SqlDbType.DateTime, 8, task.ExecuteNext));
-            DataCommand.Parameters.Add(SQLUtility.ParameterIn("@Finished", SqlDbType.Bit, 1, task.Finished));
-            DataCommand.Parameters.Add(SQLUtility.ParameterIn("@Frequency", SqlDbType.Int, 4, (int)task.Frequency));
-            DataCommand.Parameters.Add(SQLUtility.ParameterIn("@Interval", SqlDbType.Int, 4, task.Interval));
-            DataCommand.Parameters.Add(SQLUtility.ParameterIn("@TimesRemaining", SqlDbType.Int, 4, task.TimesRemaining));
-            DataCommand.Parameters.Add(SQLUtility.ParameterIn("@Execute", SqlDbType.NVarChar, 500, task.Execute));
-            DataCommand.Parameters.Add(SQLUtility.ParameterIn("@TaskExpires", SqlDbType.Bit, 1, task.TaskExpires));
-            DataCommand.Parameters.Add(SQLUtility.ParameterIn("@ExpireTask", SqlDbType.DateTime, 8, task.ExpireTask));
-            DataCommand.ExecuteNonQuery();
-            ReleaseConnection();
+            try
+            {
+                DataCommand.Parameters.Add(idParam);
+                DataCommand.Parameters.Add(SQLUtility.ParameterIn("@TaskName", SqlDbType.NVarChar, 500, task.TaskName));
+                DataCommand.Parameters.Add(SQLUtility.ParameterIn("@ExecuteNext", SqlDbType.DateTime, 8, task.ExecuteNext));
+                DataCommand.Parameters.Add(SQLUtility.ParameterIn("@Finished", SqlDbType.Bit, 1, task.Finished));
+                DataCommand.Parameters.Add(SQLUtility.ParameterIn("@Frequency", SqlDbType.Int, 4, (int)task.Frequency));
+                DataCommand.Parameters.Add(SQLUtility.ParameterIn("@Interval", SqlDbType.Int, 4, task.Interval));
+                DataCommand.Parameters.Add(SQLUtility.ParameterIn("@TimesRemaining", SqlDbType.Int, 4, task.TimesRemaining));
+                DataCommand.Parameters.Add(SQLUtility.ParameterIn("@Execute", SqlDbType.NVarChar, 500, task.Execute));
+                DataCommand.Parameters.Add(SQLUtility.ParameterIn("@TaskExpires", SqlDbType.Bit, 1, task.TaskExpires));
+                DataCommand.Parameters.Add(SQLUtility.ParameterIn("@ExpireTask", SqlDbType.DateTime, 8, task.ExpireTask));
+                DataCommand.ExecuteNonQuery();
+            }
+            finally
+            {
+                ReleaseConnection();
+            }
 
             if (task.PK_ID == -1)
                 task.PK_ID = (int)idParam.Value;
@@ -118,10 +142,16 @@ namespace Selsania.Flux.Core.Systems.Scheduler
                 return false;
 
             EstablishConnection();
-            SqlCommand DataCommand = CreateSqlCommand("coreSchedulerDeleteByID");
-            DataCommand.Parameters.Add(SQLUtility.ParameterIn("@PK_ID", SqlDbType.Int, 4, PK_ID));
-            DataCommand.ExecuteNonQuery();
-            ReleaseConnection();
+            try
+            {
+                SqlCommand DataCommand = CreateSqlCommand("coreSchedulerDeleteByID");
+                DataCommand.Parameters.Add(SQLUtility.ParameterIn("@PK_ID", SqlDbType.Int, 4, PK_ID));
+                DataCommand.ExecuteNonQuery();
+            }
+            finally
+            {
+                ReleaseConnection();
+            }
 
             return true;
         }

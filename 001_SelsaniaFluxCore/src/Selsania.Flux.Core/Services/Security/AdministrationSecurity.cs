@@ -110,10 +110,16 @@ namespace Selsania.Flux.Core.Services.Security
 				DataTable ResultSet = new DataTable();
 
 				EstablishConnection();
-				SqlDataAdapter DataCommand = CreateDataAdapter("coreAdminGroupsGetPermissions");
-				DataCommand.SelectCommand.Parameters.Add(SQLUtility.ParameterIn("@groupid", SqlDbType.Int, 4, GroupID));
-				DataCommand.Fill(ResultSet);
-				ReleaseConnection();
+				try
+				{
+					SqlDataAdapter DataCommand = CreateDataAdapter("coreAdminGroupsGetPermissions");
+					DataCommand.SelectCommand.Parameters.Add(SQLUtility.ParameterIn("@groupid", SqlDbType.Int, 4, GroupID));
+					DataCommand.Fill(ResultSet);
+				}
+				finally
+				{
+					ReleaseConnection();
+				}
 
 				List<string> codes = new List<string>();
 				foreach (DataRow dr in ResultSet.Rows)

@@ -91,12 +91,18 @@ namespace Selsania.Flux.Core.Systems.CMS
             DataTable dt = new DataTable();
 
             EstablishConnection();
-            SqlDataAdapter da = CreateDataAdapter("coreCmsAdxGetByParentID");
-            da.SelectCommand.Parameters.Add(SQLUtility.ParameterIn("@ParentID", SqlDbType.Int, 4, ParentID));
-            da.SelectCommand.Parameters.Add(SQLUtility.ParameterIn("@SortExpression", SqlDbType.NVarChar, 50, Sort.ToString()));
-            da.SelectCommand.Parameters.Add(SQLUtility.ParameterIn("@SortDirection", SqlDbType.Int, 4, (int)SortDirection));
-            da.Fill(dt);
-            ReleaseConnection();
+            try
+            {
+                SqlDataAdapter da = CreateDataAdapter("coreCmsAdxGetByParentID");
+                da.SelectCommand.Parameters.Add(SQLUtility.ParameterIn("@ParentID", SqlDbType.Int, 4, ParentID));
+                da.SelectCommand.Parameters.Add(SQLUtility.ParameterIn("@SortExpression", SqlDbType.NVarChar, 50, Sort.ToString()));
+                da.SelectCommand.Parameters.Add(SQLUtility.ParameterIn("@SortDirection", SqlDbType.Int, 4, (int)SortDirection));
+                da.Fill(dt);
+            }
+            finally
+            {
+                ReleaseConnection();
+            }
             List<ContentObject> Result = new List<ContentObject>();
             foreach (DataRow row in dt.Rows)
                 Result.Add(new ContentObject(row));
@@ -108,10 +114,16 @@ namespace Selsania.Flux.Core.Systems.CMS
         {
             DataTable dt = new DataTable();
             EstablishConnection();
-            SqlDataAdapter da = CreateDataAdapter("coreCmsAdxGetByID");
-            da.SelectCommand.Parameters.Add(SQLUtility.ParameterIn("@id", SqlDbType.Int, 4, ContentID));
-            da.Fill(dt);
-            ReleaseConnection();
+            try
+            {
+                SqlDataAdapter da = CreateDataAdapter("coreCmsAdxGetByID");
+                da.SelectCommand.Parameters.Add(SQLUtility.ParameterIn("@id", SqlDbType.Int, 4, ContentID));
+                da.Fill(dt);
+            }
+            finally
+            {
+                ReleaseConnection();
+            }
             if (dt == null)
                 return null;
             if (dt.Rows.Count < 1)
@@ -123,11 +135,17 @@ namespace Selsania.Flux.Core.Systems.CMS
         {
             DataTable dt = new DataTable();
             EstablishConnection();
-            SqlDataAdapter da = CreateDataAdapter("coreCmsAdxGetByIDAndVersion");
-            da.SelectCommand.Parameters.Add(SQLUtility.ParameterIn("@id", SqlDbType.Int, 4, ContentID));
-            da.SelectCommand.Parameters.Add(SQLUtility.ParameterIn("@version", SqlDbType.Int, 4, VersionNumber));
-            da.Fill(dt);
-            ReleaseConnection();
+            try
+            {
+                SqlDataAdapter da = CreateDataAdapter("coreCmsAdxGetByIDAndVersion");
+                da.SelectCommand.Parameters.Add(SQLUtility.ParameterIn("@id", SqlDbType.Int, 4, ContentID));
+                da.SelectCommand.Parameters.Add(SQLUtility.ParameterIn("@version", SqlDbType.Int, 4, VersionNumber));
+                da.Fill(dt);
+            }
+            finally
+            {
+                ReleaseConnection();
+            }
             if (dt == null)
                 return null;
             if (dt.Rows.Count < 1)
@@ -139,10 +157,16 @@ namespace Selsania.Flux.Core.Systems.CMS
         {
             DataTable dt = new DataTable();
             EstablishConnection();
-            SqlDataAdapter da = CreateDataAdapter("coreCmsAdxGetVersionsForID");
-            da.SelectCommand.Parameters.Add(SQLUtility.ParameterIn("@ContentID", SqlDbType.Int, 4, ContentID));
-            da.Fill(dt);
-            ReleaseConnection();
+            try
+            {
+                SqlDataAdapter da = CreateDataAdapter("coreCmsAdxGetVersionsForID");
+                da.SelectCommand.Parameters.Add(SQLUtility.ParameterIn("@ContentID", SqlDbType.Int, 4, ContentID));
+                da.Fill(dt);
+            }
+            finally
+            {
+                ReleaseConnection();
+            }
             List<ContentObject> Result = new List<ContentObject>();
             foreach (DataRow row in dt.Rows)
                 Result.Add(new ContentObject(row));
@@ -155,10 +179,16 @@ namespace Selsania.Flux.Core.Systems.CMS
         {
             DataTable dt = new DataTable();
             EstablishConnection();
-            SqlDataAdapter da = CreateDataAdapter("coreCmsAdxGetCheckoutsFor");
-            da.SelectCommand.Parameters.Add(SQLUtility.ParameterIn("@UserID", SqlDbType.Int, 4, UserID));
-            da.Fill(dt);
-            ReleaseConnection();
+            try
+            {
+                SqlDataAdapter da = CreateDataAdapter("coreCmsAdxGetCheckoutsFor");
+                da.SelectCommand.Parameters.Add(SQLUtility.ParameterIn("@UserID", SqlDbType.Int, 4, UserID));
+                da.Fill(dt);
+            }
+            finally
+            {
+                ReleaseConnection();
+            }
             List<ContentObject> Result = new List<ContentObject>();
             foreach (DataRow row in dt.Rows)
                 Result.Add(new ContentObject(row));
@@ -170,10 +200,16 @@ namespace Selsania.Flux.Core.Systems.CMS
         {
             DataTable dt = new DataTable();
             EstablishConnection();
-            SqlDataAdapter da = CreateDataAdapter("coreCmsAdxGetWaitingSubmissionFor");
-            da.SelectCommand.Parameters.Add(SQLUtility.ParameterIn("@UserID", SqlDbType.Int, 4, UserID));
-            da.Fill(dt);
-            ReleaseConnection();
+            try
+            {
+                SqlDataAdapter da = CreateDataAdapter("coreCmsAdxGetWaitingSubmissionFor");
+                da.SelectCommand.Parameters.Add(SQLUtility.ParameterIn("@UserID", SqlDbType.Int, 4, UserID));
+                da.Fill(dt);
+            }
+            finally
+            {
+                ReleaseConnection();
+            }
             List<ContentObject> Result = new List<ContentObject>();
             foreach (DataRow row in dt.Rows)
                 Result.Add(new ContentObject(row));
@@ -185,9 +221,15 @@ namespace Selsania.Flux.Core.Systems.CMS
         {
             DataTable dt = new DataTable();
             EstablishConnection();
-            SqlDataAdapter da = CreateDataAdapter("coreCmsAdxGetExpired");
-            da.Fill(dt);
-            ReleaseConnection();
+            try
+            {
+                SqlDataAdapter da = CreateDataAdapter("coreCmsAdxGetExpired");
+                da.Fill(dt);
+            }
+            finally
+            {
+                ReleaseConnection();
+            }
             List<ContentObject> Result = new List<ContentObject>();
             foreach (DataRow row in dt.Rows)
                 Result.Add(new ContentObject(row));
@@ -199,11 +241,17 @@ namespace Selsania.Flux.Core.Systems.CMS
         {
             DataTable dt = new DataTable();
             EstablishConnection();
-            SqlDataAdapter da = CreateDataAdapter("coreCmsAdxGetByParentAndName");
-            da.SelectCommand.Parameters.Add(SQLUtility.ParameterIn("@parentid", SqlDbType.Int, 4, ParentID));
-            da.SelectCommand.Parameters.Add(SQLUtility.ParameterIn("@nodename", SqlDbType.NVarChar, 100, Name));
-            da.Fill(dt);
-            ReleaseConnection();
+            try
+            {
+                SqlDataAdapter da = CreateDataAdapter("coreCmsAdxGetByParentAndName");
+                da.SelectCommand.Parameters.Add(SQLUtility.ParameterIn("@parentid", SqlDbType.Int, 4, ParentID));
+                da.SelectCommand.Parameters.Add(SQLUtility.ParameterIn("@nodename", SqlDbType.NVarChar, 100, Name));
+                da.Fill(dt);
+            }
+            finally
+            {
+                ReleaseConnection();
+            }
             if (dt == null)
                 return null;
 
@@ -241,11 +289,17 @@ namespace Selsania.Flux.Core.Systems.CMS
                 return;
             ClearWorkflowFor(ContentID);
             EstablishConnection();
-            SqlCommand cmd = CreateSqlCommand("coreCmsCheckout");
-            cmd.Parameters.Add(SQLUtility.ParameterIn("@cid", SqlDbType.Int, 4, ContentID));
-            cmd.Parameters.Add(SQLUtility.ParameterIn("@OwnerID", SqlDbType.Int, 4, OwnerID));
-            cmd.ExecuteNonQuery();
-            ReleaseConnection();
+            try
+            {
+                SqlCommand cmd = CreateSqlCommand("coreCmsCheckout");
+                cmd.Parameters.Add(SQLUtility.ParameterIn("@cid", SqlDbType.Int, 4, ContentID));
+                cmd.Parameters.Add(SQLUtility.ParameterIn("@OwnerID", SqlDbType.Int, 4, OwnerID));
+                cmd.ExecuteNonQuery();
+            }
+            finally
+            {
+                ReleaseConnection();
+            }
         }
 
         public void CheckIn(int ContentID, int OwnerID, string CheckinNotes)
@@ -254,12 +308,18 @@ namespace Selsania.Flux.Core.Systems.CMS
                 return;
             ClearWorkflowFor(ContentID);
             EstablishConnection();
-            SqlCommand cmd = CreateSqlCommand("coreCmsCheckin");
-            cmd.Parameters.Add(SQLUtility.ParameterIn("@cid", SqlDbType.Int, 4, ContentID));
-            cmd.Parameters.Add(SQLUtility.ParameterIn("@OwnerID", SqlDbType.Int, 4, OwnerID));
-            cmd.Parameters.Add(SQLUtility.ParameterIn("@Notes", SqlDbType.Text, 16, CheckinNotes));
-            cmd.ExecuteNonQuery();
-            ReleaseConnection();
+            try
+            {
+                SqlCommand cmd = CreateSqlCommand("coreCmsCheckin");
+                cmd.Parameters.Add(SQLUtility.ParameterIn("@cid", SqlDbType.Int, 4, ContentID));
+                cmd.Parameters.Add(SQLUtility.ParameterIn("@OwnerID", SqlDbType.Int, 4, OwnerID));
+                cmd.Parameters.Add(SQLUtility.ParameterIn("@Notes", SqlDbType.Text, 16, CheckinNotes));
+                cmd.ExecuteNonQuery();
+            }
+            finally
+            {
+                ReleaseConnection();
+            }
         }
 
         public void RollbackTo(int ContentID, int RollbackVersion, int OwnerID)
@@ -268,12 +328,18 @@ namespace Selsania.Flux.Core.Systems.CMS
                 return;
             ClearWorkflowFor(ContentID);
             EstablishConnection();
-            SqlCommand cmd = CreateSqlCommand("coreCmsRollbackTo");
-            cmd.Parameters.Add(SQLUtility.ParameterIn("@cid", SqlDbType.Int, 4, ContentID));
-            cmd.Parameters.Add(SQLUtility.ParameterIn("@VersionNumber", SqlDbType.Int, 4, RollbackVersion));
-            cmd.Parameters.Add(SQLUtility.ParameterIn("@OwnerID", SqlDbType.Int, 4, OwnerID));
-            cmd.ExecuteNonQuery();
-            ReleaseConnection();
+            try
+            {
+                SqlCommand cmd = CreateSqlCommand("coreCmsRollbackTo");
+                cmd.Parameters.Add(SQLUtility.ParameterIn("@cid", SqlDbType.Int, 4, ContentID));
+                cmd.Parameters.Add(SQLUtility.ParameterIn("@VersionNumber", SqlDbType.Int, 4, RollbackVersion));
+                cmd.Parameters.Add(SQLUtility.ParameterIn("@OwnerID", SqlDbType.Int, 4, OwnerID));
+                cmd.ExecuteNonQuery();
+            }
+            finally
+            {
+                ReleaseConnection();
+            }
         }
 
         protected void ClearWorkflowFor(int ContentID)
@@ -292,10 +358,16 @@ namespace Selsania.Flux.Core.Systems.CMS
                 return;
             ClearWorkflowFor(ContentID);
             EstablishConnection();
-            SqlCommand cmd = CreateSqlCommand("coreCmsSubmitForApproval");
-            cmd.Parameters.Add(SQLUtility.ParameterIn("@cid", SqlDbType.Int, 4, ContentID));
-            cmd.ExecuteNonQuery();
-            ReleaseConnection();
+            try
+            {
+                SqlCommand cmd = CreateSqlCommand("coreCmsSubmitForApproval");
+                cmd.Parameters.Add(SQLUtility.ParameterIn("@cid", SqlDbType.Int, 4, ContentID));
+                cmd.ExecuteNonQuery();
+            }
+            finally
+            {
+                ReleaseConnection();
+            }
             if (WorkflowDefinition != -1)
             {
                 WorkflowEngine wfEngine = new WorkflowEngine("ContentManagement");
@@ -328,12 +400,18 @@ namespace Selsania.Flux.Core.Systems.CMS
             }
             
             EstablishConnection();
-            SqlCommand cmd = CreateSqlCommand("coreCmsPublishVersion");
-            cmd.Parameters.Add(SQLUtility.ParameterIn("@cid", SqlDbType.Int, 4, ContentID));
-            cmd.Parameters.Add(SQLUtility.ParameterIn("@OwningUserID", SqlDbType.Int, 4, OwnerID));
-            cmd.Parameters.Add(SQLUtility.ParameterIn("@VersionCount", SqlDbType.Int, 4, VersionLimit));
-            cmd.ExecuteNonQuery();
-            ReleaseConnection();
+            try
+            {
+                SqlCommand cmd = CreateSqlCommand("coreCmsPublishVersion");
+                cmd.Parameters.Add(SQLUtility.ParameterIn("@cid", SqlDbType.Int, 4, ContentID));
+                cmd.Parameters.Add(SQLUtility.ParameterIn("@OwningUserID", SqlDbType.Int, 4, OwnerID));
+                cmd.Parameters.Add(SQLUtility.ParameterIn("@VersionCount", SqlDbType.Int, 4, VersionLimit));
+                cmd.ExecuteNonQuery();
+            }
+            finally
+            {
+                ReleaseConnection();
+            }
         }
 
         public void RankUp(int ContentID)
@@ -341,10 +419,16 @@ namespace Selsania.Flux.Core.Systems.CMS
             if (ContentID == -1)
                 return;
             EstablishConnection();
-            SqlCommand cmd = CreateSqlCommand("coreCmsRankUp");
-            cmd.Parameters.Add(SQLUtility.ParameterIn("@cid", SqlDbType.Int, 4, ContentID));
-            cmd.ExecuteNonQuery();
-            ReleaseConnection();
+            try
+            {
+                SqlCommand cmd = CreateSqlCommand("coreCmsRankUp");
+                cmd.Parameters.Add(SQLUtility.ParameterIn("@cid", SqlDbType.Int, 4, ContentID));
+                cmd.ExecuteNonQuery();
+            }
+            finally
+            {
+                ReleaseConnection();
+            }
 
         }
 
@@ -353,10 +437,16 @@ namespace Selsania.Flux.Core.Systems.CMS
             if (ContentID == -1)
                 return;
             EstablishConnection();
-            SqlCommand cmd = CreateSqlCommand("coreCmsRankDown");
-            cmd.Parameters.Add(SQLUtility.ParameterIn("@cid", SqlDbType.Int, 4, ContentID));
-            cmd.ExecuteNonQuery();
-            ReleaseConnection();
+            try
+            {
+                SqlCommand cmd = CreateSqlCommand("coreCmsRankDown");
+                cmd.Parameters.Add(SQLUtility.ParameterIn("@cid", SqlDbType.Int, 4, ContentID));
+                cmd.ExecuteNonQuery();
+            }
+            finally
+            {
+                ReleaseConnection();
+            }
         }
 
         public void MoveParent(int ContentID, int NewParentID)

@@ -51,9 +51,15 @@ namespace Selsania.Flux.Core.Systems.Security
 			// Get the data
 			System.Data.DataTable dt = new System.Data.DataTable();
 			this.EstablishConnection();
-			System.Data.SqlClient.SqlDataAdapter Adapter = base.CreateDataAdapter("coreAdminGroupsGetAll");
-			Adapter.Fill(dt);
-			this.ReleaseConnection();
+			try
+			{
+				System.Data.SqlClient.SqlDataAdapter Adapter = base.CreateDataAdapter("coreAdminGroupsGetAll");
+				Adapter.Fill(dt);
+			}
+			finally
+			{
+				this.ReleaseConnection();
+			}
 
 			// Translate it into an Array of AdministrationGroup objects
 			foreach (System.Data.DataRow dr in dt.Rows)
@@ -78,10 +84,16 @@ namespace Selsania.Flux.Core.Systems.Security
 			// Get the data
 			System.Data.DataTable dt = new System.Data.DataTable();
 			this.EstablishConnection();
-			System.Data.SqlClient.SqlDataAdapter Adapter = base.CreateDataAdapter("coreAdminGroupsGetByID");
-            Adapter.SelectCommand.Parameters.Add(Selsania.Flux.Core.Data.SQLUtility.ParameterIn("@id", System.Data.SqlDbType.Int, 4, GroupID));
-			Adapter.Fill(dt);
-			this.ReleaseConnection();
+			try
+			{
+				System.Data.SqlClient.SqlDataAdapter Adapter = base.CreateDataAdapter("coreAdminGroupsGetByID");
+                Adapter.SelectCommand.Parameters.Add(Selsania.Flux.Core.Data.SQLUtility.ParameterIn("@id", System.Data.SqlDbType.Int, 4, GroupID));
+				Adapter.Fill(dt);
+			}
+			finally
+			{
+				this.ReleaseConnection();
+			}
 
 			// Verify, and return
 			if (dt == null) return null;
@@ -103,10 +115,16 @@ namespace Selsania.Flux.Core.Systems.Security
 			// Get the data
 			System.Data.DataTable dt = new System.Data.DataTable();
 			this.EstablishConnection();
-			System.Data.SqlClient.SqlDataAdapter Adapter = base.CreateDataAdapter("coreAdminGroupsGetForUser");
-			Adapter.SelectCommand.Parameters.Add(Selsania.Flux.Core.Data.SQLUtility.ParameterIn("@userid", System.Data.SqlDbType.Int, 4, UserID));
-			Adapter.Fill(dt);
-			this.ReleaseConnection();
+			try
+			{
+				System.Data.SqlClient.SqlDataAdapter Adapter = base.CreateDataAdapter("coreAdminGroupsGetForUser");
+				Adapter.SelectCommand.Parameters.Add(Selsania.Flux.Core.Data.SQLUtility.ParameterIn("@userid", System.Data.SqlDbType.Int, 4, UserID));
+				Adapter.Fill(dt);
+			}
+			finally
+			{
+				this.ReleaseConnection();
+			}
 
 			// Translate it into an Array of AdministrationGroup objects
 			foreach (System.Data.DataRow dr in dt.Rows)
@@ -132,10 +150,16 @@ namespace Selsania.Flux.Core.Systems.Security
 			this.EstablishConnection();
 			System.Data.SqlClient.SqlCommand cmd = base.CreateSqlCommand("coreAdminGroupsSave");
             System.Data.SqlClient.SqlParameter pkid = Selsania.Flux.Core.Data.SQLUtility.ParameterInOut("@id", System.Data.SqlDbType.Int, 4, group.PK_ID);
-			cmd.Parameters.Add(pkid);
-            cmd.Parameters.Add(Selsania.Flux.Core.Data.SQLUtility.ParameterIn("@groupname", System.Data.SqlDbType.NVarChar, 200, group.GroupName));
-			cmd.ExecuteNonQuery();
-			this.ReleaseConnection();
+			try
+			{
+				cmd.Parameters.Add(pkid);
+                cmd.Parameters.Add(Selsania.Flux.Core.Data.SQLUtility.ParameterIn("@groupname", System.Data.SqlDbType.NVarChar, 200, group.GroupName));
+				cmd.ExecuteNonQuery();
+			}
+			finally
+			{
+				this.ReleaseConnection();
+			}
 			if (group.PK_ID <= 0) group.PK_ID = (int)pkid.Value;
 			return group.PK_ID;
 		}
@@ -148,10 +172,16 @@ namespace Selsania.Flux.Core.Systems.Security
 		public void DeleteByID(int GroupID)
 		{
 			this.EstablishConnection();
-			System.Data.SqlClient.SqlCommand cmd = base.CreateSqlCommand("coreAdminGroupsDeleteByID");
-            cmd.Parameters.Add(Selsania.Flux.Core.Data.SQLUtility.ParameterIn("@groupid", System.Data.SqlDbType.Int, 4, GroupID));
-			cmd.ExecuteNonQuery();
-			this.ReleaseConnection();
+			try
+			{
+				System.Data.SqlClient.SqlCommand cmd = base.CreateSqlCommand("coreAdminGroupsDeleteByID");
+                cmd.Parameters.Add(Selsania.Flux.Core.Data.SQLUtility.ParameterIn("@groupid", System.Data.SqlDbType.Int, 4, GroupID));
+				cmd.ExecuteNonQuery();
+			}
+			finally
+			{
+				this.ReleaseConnection();
+			}
 		}
 
 

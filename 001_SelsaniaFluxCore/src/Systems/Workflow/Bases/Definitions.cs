@@ -22,10 +22,13 @@ namespace Selsania.Flux.Core.Systems.Workflow.Bases {
 		public Definition[] GetDefinitionsByHandlerID(string HandlerCodeID) {
 			DataTable dt = new DataTable();
 			EstablishConnection();
-			SqlDataAdapter sda = CreateDataAdapter("coreWFDefinitionsGetByHandler");
-			sda.SelectCommand.Parameters.Add(SQLUtility.ParameterIn("@HandlerCode", System.Data.SqlDbType.NVarChar, 50, HandlerCodeID));
-			sda.Fill(dt);
-			ReleaseConnection();
+			try {
+				SqlDataAdapter sda = CreateDataAdapter("coreWFDefinitionsGetByHandler");
+				sda.SelectCommand.Parameters.Add(SQLUtility.ParameterIn("@HandlerCode", System.Data.SqlDbType.NVarChar, 50, HandlerCodeID));
+				sda.Fill(dt);
+			} finally {
+				ReleaseConnection();
+			}
 			List<Definition> defs = new List<Definition>();
 			foreach (DataRow r in dt.Rows) {
 				defs.Add(new Definition(r));
@@ -36,10 +39,13 @@ namespace Selsania.Flux.Core.Systems.Workflow.Bases {
 		public Definition GetByID(int ID) {
 			DataTable dt = new DataTable();
 			EstablishConnection();
-			SqlDataAdapter sda = CreateDataAdapter("coreWFDefinitionsGetByID");
-			sda.SelectCommand.Parameters.Add(SQLUtility.ParameterIn("@id", System.Data.SqlDbType.Int, 4, ID));
-			sda.Fill(dt);
-			ReleaseConnection();
+			try {
+				SqlDataAdapter sda = CreateDataAdapter("coreWFDefinitionsGetByID");
+				sda.SelectCommand.Parameters.Add(SQLUtility.ParameterIn("@id", System.Data.SqlDbType.Int, 4, ID));
+				sda.Fill(dt);
+			} finally {
+				ReleaseConnection();
+			}
 			if (dt==null) return null;
 			if (dt.Rows.Count<1) return null;
 			return new Definition(dt.Rows[0]);
@@ -49,11 +55,14 @@ namespace Selsania.Flux.Core.Systems.Workflow.Bases {
 			EstablishConnection();
 			SqlCommand oSQLCommand = CreateSqlCommand("coreWFDefinitionsSave");
 			SqlParameter spPK_ID = SQLUtility.ParameterInOut("@id", System.Data.SqlDbType.Int, 4, def.PK_ID);
-			oSQLCommand.Parameters.Add(spPK_ID);
-			oSQLCommand.Parameters.Add(SQLUtility.ParameterIn("@HandlerCode", System.Data.SqlDbType.NVarChar, 50, def.HandlerCodeID));
-			oSQLCommand.Parameters.Add(SQLUtility.ParameterIn("@DefName", System.Data.SqlDbType.NVarChar, 500, def.DefName));
-			oSQLCommand.ExecuteNonQuery();
-			ReleaseConnection();
+			try {
+				oSQLCommand.Parameters.Add(spPK_ID);
+				oSQLCommand.Parameters.Add(SQLUtility.ParameterIn("@HandlerCode", System.Data.SqlDbType.NVarChar, 50, def.HandlerCodeID));
+				oSQLCommand.Parameters.Add(SQLUtility.ParameterIn("@DefName", System.Data.SqlDbType.NVarChar, 500, def.DefName));
+				oSQLCommand.ExecuteNonQuery();
+			} finally {
+				ReleaseConnection();
+			}
 			if (def.PK_ID == -1)
 				def.PK_ID = (int)spPK_ID.Value;
 			return def.PK_ID;
@@ -61,10 +70,13 @@ namespace Selsania.Flux.Core.Systems.Workflow.Bases {
 
 		public bool DeleteByID(int ID) {
 			EstablishConnection();
-			SqlCommand oSQLCommand = CreateSqlCommand("coreWFDefinitionsDeleteByID");
-			oSQLCommand.Parameters.Add(SQLUtility.ParameterIn("@id", System.Data.SqlDbType.Int, 4, ID));
-			oSQLCommand.ExecuteNonQuery();
-			ReleaseConnection();
+			try {
+				SqlCommand oSQLCommand = CreateSqlCommand("coreWFDefinitionsDeleteByID");
+				oSQLCommand.Parameters.Add(SQLUtility.ParameterIn("@id", System.Data.SqlDbType.Int, 4, ID));
+				oSQLCommand.ExecuteNonQuery();
+			} finally {
+				ReleaseConnection();
+			}
 			return true;
 		}
 

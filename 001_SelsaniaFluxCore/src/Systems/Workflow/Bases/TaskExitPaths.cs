@@ -23,10 +23,13 @@ namespace Selsania.Flux.Core.Systems.Workflow.Bases {
 		public TaskExitPath[] GetExitPathsForTaskingID(int TaskingID) {
 			DataTable dt = new DataTable();
 			EstablishConnection();
-			SqlDataAdapter sda = CreateDataAdapter("coreWFTaskExitPathsGetByTaskingID");
-			sda.SelectCommand.Parameters.Add(SQLUtility.ParameterIn("@id", System.Data.SqlDbType.Int, 4, TaskingID));
-			sda.Fill(dt);
-			ReleaseConnection();
+			try {
+				SqlDataAdapter sda = CreateDataAdapter("coreWFTaskExitPathsGetByTaskingID");
+				sda.SelectCommand.Parameters.Add(SQLUtility.ParameterIn("@id", System.Data.SqlDbType.Int, 4, TaskingID));
+				sda.Fill(dt);
+			} finally {
+				ReleaseConnection();
+			}
 			List<TaskExitPath> defs = new List<TaskExitPath>();
 			foreach (DataRow r in dt.Rows) {
 				defs.Add(new TaskExitPath(r));
@@ -37,10 +40,13 @@ namespace Selsania.Flux.Core.Systems.Workflow.Bases {
 		public TaskExitPath GetTaskExitPathByID(int ID) {
 			DataTable dt = new DataTable();
 			EstablishConnection();
-			SqlDataAdapter sda = CreateDataAdapter("coreWFTaskExitPathsGetByID");
-			sda.SelectCommand.Parameters.Add(SQLUtility.ParameterIn("@id", System.Data.SqlDbType.Int, 4, ID));
-			sda.Fill(dt);
-			ReleaseConnection();
+			try {
+				SqlDataAdapter sda = CreateDataAdapter("coreWFTaskExitPathsGetByID");
+				sda.SelectCommand.Parameters.Add(SQLUtility.ParameterIn("@id", System.Data.SqlDbType.Int, 4, ID));
+				sda.Fill(dt);
+			} finally {
+				ReleaseConnection();
+			}
 			if (dt==null) return null;
 			if (dt.Rows.Count<1) return null;
 			return new TaskExitPath(dt.Rows[0]);
@@ -50,13 +56,16 @@ namespace Selsania.Flux.Core.Systems.Workflow.Bases {
 			EstablishConnection();
 			SqlCommand oSQLCommand = CreateSqlCommand("coreWFTaskExitPathsSave");
 			SqlParameter spPK_ID = SQLUtility.ParameterInOut("@id", System.Data.SqlDbType.Int, 4, t.PK_ID);
-			oSQLCommand.Parameters.Add(spPK_ID);
-			oSQLCommand.Parameters.Add(SQLUtility.ParameterIn("@FK_TaskingID", System.Data.SqlDbType.Int, 4, t.FK_TaskingID));
-			oSQLCommand.Parameters.Add(SQLUtility.ParameterIn("@Caption", System.Data.SqlDbType.NVarChar, 100, t.Caption));
-			oSQLCommand.Parameters.Add(SQLUtility.ParameterIn("@uiTaskMethod", System.Data.SqlDbType.NVarChar, 500, t.uiTaskMethod));
-			oSQLCommand.Parameters.Add(SQLUtility.ParameterIn("@CSV_AllowedGroups", System.Data.SqlDbType.NVarChar, 500, t.CSV_AllowedGroups));
-			oSQLCommand.ExecuteNonQuery();
-			ReleaseConnection();
+			try {
+				oSQLCommand.Parameters.Add(spPK_ID);
+				oSQLCommand.Parameters.Add(SQLUtility.ParameterIn("@FK_TaskingID", System.Data.SqlDbType.Int, 4, t.FK_TaskingID));
+				oSQLCommand.Parameters.Add(SQLUtility.ParameterIn("@Caption", System.Data.SqlDbType.NVarChar, 100, t.Caption));
+				oSQLCommand.Parameters.Add(SQLUtility.ParameterIn("@uiTaskMethod", System.Data.SqlDbType.NVarChar, 500, t.uiTaskMethod));
+				oSQLCommand.Parameters.Add(SQLUtility.ParameterIn("@CSV_AllowedGroups", System.Data.SqlDbType.NVarChar, 500, t.CSV_AllowedGroups));
+				oSQLCommand.ExecuteNonQuery();
+			} finally {
+				ReleaseConnection();
+			}
 			if (t.PK_ID == -1)
 				t.PK_ID = (int)spPK_ID.Value;
 			return t.PK_ID;
@@ -64,10 +73,13 @@ namespace Selsania.Flux.Core.Systems.Workflow.Bases {
 
 		public bool DeleteByID(int ID) {
 			EstablishConnection();
-			SqlCommand oSQLCommand = CreateSqlCommand("coreWFTaskExitPathsDeleteByID");
-			oSQLCommand.Parameters.Add(SQLUtility.ParameterIn("@id", System.Data.SqlDbType.Int, 4, ID));
-			oSQLCommand.ExecuteNonQuery();
-			ReleaseConnection();
+			try {
+				SqlCommand oSQLCommand = CreateSqlCommand("coreWFTaskExitPathsDeleteByID");
+				oSQLCommand.Parameters.Add(SQLUtility.ParameterIn("@id", System.Data.SqlDbType.Int, 4, ID));
+				oSQLCommand.ExecuteNonQuery();
+			} finally {
+				ReleaseConnection();
+			}
 			return true;
 		}
 	}

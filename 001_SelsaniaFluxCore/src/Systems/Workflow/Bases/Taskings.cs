@@ -13,10 +13,13 @@ namespace Selsania.Flux.Core.Systems.Workflow.Bases {
 		public Tasking[] GetTaskingsByProcessID(int ProcessID) {
 			DataTable dt = new DataTable();
 			EstablishConnection();
-			SqlDataAdapter sda = CreateDataAdapter("coreWFTaskingsGetByProcessID");
-			sda.SelectCommand.Parameters.Add(SQLUtility.ParameterIn("@id", System.Data.SqlDbType.Int, 4, ProcessID));
-			sda.Fill(dt);
-			ReleaseConnection();
+			try {
+				SqlDataAdapter sda = CreateDataAdapter("coreWFTaskingsGetByProcessID");
+				sda.SelectCommand.Parameters.Add(SQLUtility.ParameterIn("@id", System.Data.SqlDbType.Int, 4, ProcessID));
+				sda.Fill(dt);
+			} finally {
+				ReleaseConnection();
+			}
 			List<Tasking> tsks = new List<Tasking>();
 			foreach (DataRow r in dt.Rows) {
 				tsks.Add(new Tasking(r));
@@ -27,10 +30,13 @@ namespace Selsania.Flux.Core.Systems.Workflow.Bases {
 		public Tasking GetTaskingByID(int ID) {
 			DataTable dt = new DataTable();
 			EstablishConnection();
-			SqlDataAdapter sda = CreateDataAdapter("coreWFTaskingsGetByID");
-			sda.SelectCommand.Parameters.Add(SQLUtility.ParameterIn("@id", System.Data.SqlDbType.Int, 4, ID));
-			sda.Fill(dt);
-			ReleaseConnection();
+			try {
+				SqlDataAdapter sda = CreateDataAdapter("coreWFTaskingsGetByID");
+				sda.SelectCommand.Parameters.Add(SQLUtility.ParameterIn("@id", System.Data.SqlDbType.Int, 4, ID));
+				sda.Fill(dt);
+			} finally {
+				ReleaseConnection();
+			}
 			if (dt == null) return null;
 			if (dt.Rows.Count < 1) return null;
 			return new Tasking(dt.Rows[0]);
@@ -40,21 +46,24 @@ namespace Selsania.Flux.Core.Systems.Workflow.Bases {
 			EstablishConnection();
 			SqlCommand oSQLCommand = CreateSqlCommand("coreWFTaskingsSave");
 			SqlParameter spPK_ID = SQLUtility.ParameterInOut("@id", System.Data.SqlDbType.Int, 4, t.PK_ID);
-			oSQLCommand.Parameters.Add(spPK_ID);
-			oSQLCommand.Parameters.Add(SQLUtility.ParameterIn("@FK_ProcessID", System.Data.SqlDbType.Int, 4, t.FK_ProcessID));
-			oSQLCommand.Parameters.Add(SQLUtility.ParameterIn("@TaskCaption", System.Data.SqlDbType.NVarChar, 500, t.TaskCaption));
-			oSQLCommand.Parameters.Add(SQLUtility.ParameterIn("@CSV_OperatorID", System.Data.SqlDbType.NVarChar, 500, t.CSV_OperatorID));
-			oSQLCommand.Parameters.Add(SQLUtility.ParameterIn("@CSV_GroupID", System.Data.SqlDbType.NVarChar, 500, t.CSV_GroupID));
-			oSQLCommand.Parameters.Add(SQLUtility.ParameterIn("@GetUserMethod", System.Data.SqlDbType.NVarChar, 500, t.GetUserMethod));
-			oSQLCommand.Parameters.Add(SQLUtility.ParameterIn("@SystemTask", System.Data.SqlDbType.Bit, 1, t.SystemTask));
-			oSQLCommand.Parameters.Add(SQLUtility.ParameterIn("@SystemExitAt", System.Data.SqlDbType.Int, 4, t.SystemExitAt));
-			oSQLCommand.Parameters.Add(SQLUtility.ParameterIn("@SystemExitAtUnit", System.Data.SqlDbType.Int, 4, (int)t.SystemExitAtUnit));
-			oSQLCommand.Parameters.Add(SQLUtility.ParameterIn("@ActivateTaskAt", System.Data.SqlDbType.Int, 4, t.ActivateTaskAt));
-			oSQLCommand.Parameters.Add(SQLUtility.ParameterIn("@ActivateTaskAtUnit", System.Data.SqlDbType.Int, 4, (int)t.ActivateTaskAtUnit));
-			oSQLCommand.Parameters.Add(SQLUtility.ParameterIn("@DeadlineTaskAt", System.Data.SqlDbType.Int, 4, t.DeadlineTaskAt));
-			oSQLCommand.Parameters.Add(SQLUtility.ParameterIn("@DeadlineTaskAtUnit", System.Data.SqlDbType.Int, 4, (int)t.DeadlineTaskAtUnit));
-			oSQLCommand.ExecuteNonQuery();
-			ReleaseConnection();
+			try {
+				oSQLCommand.Parameters.Add(spPK_ID);
+				oSQLCommand.Parameters.Add(SQLUtility.ParameterIn("@FK_ProcessID", System.Data.SqlDbType.Int, 4, t.FK_ProcessID));
+				oSQLCommand.Parameters.Add(SQLUtility.ParameterIn("@TaskCaption", System.Data.SqlDbType.NVarChar, 500, t.TaskCaption));
+				oSQLCommand.Parameters.Add(SQLUtility.ParameterIn("@CSV_OperatorID", System.Data.SqlDbType.NVarChar, 500, t.CSV_OperatorID));
+				oSQLCommand.Parameters.Add(SQLUtility.ParameterIn("@CSV_GroupID", System.Data.SqlDbType.NVarChar, 500, t.CSV_GroupID));
+				oSQLCommand.Parameters.Add(SQLUtility.ParameterIn("@GetUserMethod", System.Data.SqlDbType.NVarChar, 500, t.GetUserMethod));
+				oSQLCommand.Parameters.Add(SQLUtility.ParameterIn("@SystemTask", System.Data.SqlDbType.Bit, 1, t.SystemTask));
+				oSQLCommand.Parameters.Add(SQLUtility.ParameterIn("@SystemExitAt", System.Data.SqlDbType.Int, 4, t.SystemExitAt));
+				oSQLCommand.Parameters.Add(SQLUtility.ParameterIn("@SystemExitAtUnit", System.Data.SqlDbType.Int, 4, (int)t.SystemExitAtUnit));
+				oSQLCommand.Parameters.Add(SQLUtility.ParameterIn("@ActivateTaskAt", System.Data.SqlDbType.Int, 4, t.ActivateTaskAt));
+				oSQLCommand.Parameters.Add(SQLUtility.ParameterIn("@ActivateTaskAtUnit", System.Data.SqlDbType.Int, 4, (int)t.ActivateTaskAtUnit));
+				oSQLCommand.Parameters.Add(SQLUtility.ParameterIn("@DeadlineTaskAt", System.Data.SqlDbType.Int, 4, t.DeadlineTaskAt));
+				oSQLCommand.Parameters.Add(SQLUtility.ParameterIn("@DeadlineTaskAtUnit", System.Data.SqlDbType.Int, 4, (int)t.DeadlineTaskAtUnit));
+				oSQLCommand.ExecuteNonQuery();
+			} finally {
+				ReleaseConnection();
+			}
 			if (t.PK_ID == -1)
 				t.PK_ID = (int)spPK_ID.Value;
 			return t.PK_ID;
@@ -62,10 +71,13 @@ namespace Selsania.Flux.Core.Systems.Workflow.Bases {
 
 		public bool DeleteByID(int ID) {
 			EstablishConnection();
-			SqlCommand oSQLCommand = CreateSqlCommand("coreWFTaskingsDeleteByID");
-			oSQLCommand.Parameters.Add(SQLUtility.ParameterIn("@id", System.Data.SqlDbType.Int, 4, ID));
-			oSQLCommand.ExecuteNonQuery();
-			ReleaseConnection();
+			try {
+				SqlCommand oSQLCommand = CreateSqlCommand("coreWFTaskingsDeleteByID");
+				oSQLCommand.Parameters.Add(SQLUtility.ParameterIn("@id", System.Data.SqlDbType.Int, 4, ID));
+				oSQLCommand.ExecuteNonQuery();
+			} finally {
+				ReleaseConnection();
+			}
 			return true;
 		}
 	}

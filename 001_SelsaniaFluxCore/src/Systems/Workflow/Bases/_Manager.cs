@@ -34,10 +34,16 @@ namespace Selsania.Flux.Core.Systems.Workflow.Bases
             DataTable result = new DataTable(); 
  
             EstablishConnection();
-            SqlDataAdapter q = CreateDataAdapter("coreWFProcessStartGetByProcessID");
-            q.SelectCommand.Parameters.Add(SQLUtility.ParameterIn("@id", SqlDbType.Int, 4, ProcessID));
-            q.Fill(result);
-            ReleaseConnection();
+            try
+            {
+                SqlDataAdapter q = CreateDataAdapter("coreWFProcessStartGetByProcessID");
+                q.SelectCommand.Parameters.Add(SQLUtility.ParameterIn("@id", SqlDbType.Int, 4, ProcessID));
+                q.Fill(result);
+            }
+            finally
+            {
+                ReleaseConnection();
+            }
 
             // Manufacture the object
             System.Collections.Generic.List<ProcessStart> ress = new System.Collections.Generic.List<ProcessStart>();
@@ -53,10 +59,16 @@ namespace Selsania.Flux.Core.Systems.Workflow.Bases
             DataTable result = new DataTable();
 
             EstablishConnection();
-            SqlDataAdapter q = CreateDataAdapter("coreWFProcessStartGetByID");
-            q.SelectCommand.Parameters.Add(SQLUtility.ParameterIn("@id", SqlDbType.Int, 4, ID));
-            q.Fill(result);
-            ReleaseConnection();
+            try
+            {
+                SqlDataAdapter q = CreateDataAdapter("coreWFProcessStartGetByID");
+                q.SelectCommand.Parameters.Add(SQLUtility.ParameterIn("@id", SqlDbType.Int, 4, ID));
+                q.Fill(result);
+            }
+            finally
+            {
+                ReleaseConnection();
+            }
 
             // Manufacture the object
             if (result == null) return null;
@@ -69,11 +81,17 @@ namespace Selsania.Flux.Core.Systems.Workflow.Bases
             DataTable result = new DataTable();
 
             EstablishConnection();
-            SqlDataAdapter q = CreateDataAdapter("coreWFProcessStartGetByProcessIDAndRank");
-            q.SelectCommand.Parameters.Add(SQLUtility.ParameterIn("@id", SqlDbType.Int, 4, ProcessID));
-            q.SelectCommand.Parameters.Add(SQLUtility.ParameterIn("@rank", SqlDbType.Int, 4, Rank));
-            q.Fill(result);
-            ReleaseConnection();
+            try
+            {
+                SqlDataAdapter q = CreateDataAdapter("coreWFProcessStartGetByProcessIDAndRank");
+                q.SelectCommand.Parameters.Add(SQLUtility.ParameterIn("@id", SqlDbType.Int, 4, ProcessID));
+                q.SelectCommand.Parameters.Add(SQLUtility.ParameterIn("@rank", SqlDbType.Int, 4, Rank));
+                q.Fill(result);
+            }
+            finally
+            {
+                ReleaseConnection();
+            }
 
             // Manufacture the object
             if (result == null) return null;
@@ -86,10 +104,16 @@ namespace Selsania.Flux.Core.Systems.Workflow.Bases
             DataTable result = new DataTable();
 
             EstablishConnection();
-            SqlDataAdapter q = CreateDataAdapter("coreWFProcessStartGetNextRankForProcessID");
-            q.SelectCommand.Parameters.Add(SQLUtility.ParameterIn("@id", SqlDbType.Int, 4, ProcessID));
-            q.Fill(result);
-            ReleaseConnection();
+            try
+            {
+                SqlDataAdapter q = CreateDataAdapter("coreWFProcessStartGetNextRankForProcessID");
+                q.SelectCommand.Parameters.Add(SQLUtility.ParameterIn("@id", SqlDbType.Int, 4, ProcessID));
+                q.Fill(result);
+            }
+            finally
+            {
+                ReleaseConnection();
+            }
 
             // Manufacture the object
             if (result == null) return 1;
@@ -130,13 +154,19 @@ namespace Selsania.Flux.Core.Systems.Workflow.Bases
             EstablishConnection();
             SqlCommand q = CreateSqlCommand("coreWFProcessStartSave");
             SqlParameter prmID = SQLUtility.ParameterInOut("@id", SqlDbType.Int, 4, ps.PK_ID);
-            q.Parameters.Add(prmID);
-            q.Parameters.Add(SQLUtility.ParameterIn("@FK_ProcessID", SqlDbType.Int, 4, ps.FK_ProcessID));
-            q.Parameters.Add(SQLUtility.ParameterIn("@Rank", SqlDbType.Int, 4, ps.Rank));
-            q.Parameters.Add(SQLUtility.ParameterIn("@Method", SqlDbType.NVarChar, 500, ps.Method));
-            q.Parameters.Add(SQLUtility.ParameterIn("@PropertyBag", SqlDbType.NText, 16, ps.PropertyBag));
-            q.ExecuteNonQuery();
-            ReleaseConnection();
+            try
+            {
+                q.Parameters.Add(prmID);
+                q.Parameters.Add(SQLUtility.ParameterIn("@FK_ProcessID", SqlDbType.Int, 4, ps.FK_ProcessID));
+                q.Parameters.Add(SQLUtility.ParameterIn("@Rank", SqlDbType.Int, 4, ps.Rank));
+                q.Parameters.Add(SQLUtility.ParameterIn("@Method", SqlDbType.NVarChar, 500, ps.Method));
+                q.Parameters.Add(SQLUtility.ParameterIn("@PropertyBag", SqlDbType.NText, 16, ps.PropertyBag));
+                q.ExecuteNonQuery();
+            }
+            finally
+            {
+                ReleaseConnection();
+            }
             if (ps.PK_ID == -1) ps.PK_ID = (int)prmID.Value;
             return ps.PK_ID;
         }
@@ -144,10 +174,16 @@ namespace Selsania.Flux.Core.Systems.Workflow.Bases
         public bool DeleteByID(int ID)
         {
             EstablishConnection();
-            SqlCommand q = CreateSqlCommand("coreWFProcessStartDeleteByID");
-            q.Parameters.Add(SQLUtility.ParameterIn("@id", SqlDbType.Int, 4, ID));
-            q.ExecuteNonQuery();
-            ReleaseConnection();
+            try
+            {
+                SqlCommand q = CreateSqlCommand("coreWFProcessStartDeleteByID");
+                q.Parameters.Add(SQLUtility.ParameterIn("@id", SqlDbType.Int, 4, ID));
+                q.ExecuteNonQuery();
+            }
+            finally
+            {
+                ReleaseConnection();
+            }
             return true;
         }
 

@@ -19,10 +19,16 @@ namespace Selsania.Flux.Core.Systems.Registry
 		{
 			DataTable dt = new DataTable();
 			EstablishConnection();
-			SqlDataAdapter sda = CreateDataAdapter("coreRegistryGetChildren");
-			sda.SelectCommand.Parameters.Add(SQLUtility.ParameterIn("@parentid", SqlDbType.Int, 4, parentID));
-			sda.Fill(dt);
-			ReleaseConnection();
+			try
+			{
+				SqlDataAdapter sda = CreateDataAdapter("coreRegistryGetChildren");
+				sda.SelectCommand.Parameters.Add(SQLUtility.ParameterIn("@parentid", SqlDbType.Int, 4, parentID));
+				sda.Fill(dt);
+			}
+			finally
+			{
+				ReleaseConnection();
+			}
 			List<RegistryDataNode> nodes = new List<RegistryDataNode>();
 			foreach (DataRow r in dt.Rows)
 				nodes.Add(new RegistryDataNode(r));
@@ -33,10 +39,16 @@ namespace Selsania.Flux.Core.Systems.Registry
 		{
 			DataTable dt = new DataTable();
 			EstablishConnection();
-			SqlDataAdapter sda = CreateDataAdapter("coreRegistryGetByID");
-			sda.SelectCommand.Parameters.Add(SQLUtility.ParameterIn("@id", SqlDbType.Int, 4, id));
-			sda.Fill(dt);
-			ReleaseConnection();
+			try
+			{
+				SqlDataAdapter sda = CreateDataAdapter("coreRegistryGetByID");
+				sda.SelectCommand.Parameters.Add(SQLUtility.ParameterIn("@id", SqlDbType.Int, 4, id));
+				sda.Fill(dt);
+			}
+			finally
+			{
+				ReleaseConnection();
+			}
 			if (dt.Rows.Count < 1) return null;
 			return new RegistryDataNode(dt.Rows[0]);
 		}
@@ -46,13 +58,19 @@ namespace Selsania.Flux.Core.Systems.Registry
 			EstablishConnection();
 			SqlCommand cmd = CreateSqlCommand("coreRegistrySave");
 			SqlParameter spPK_ID = SQLUtility.ParameterInOut("@id", SqlDbType.Int, 4, node.PK_ID);
-			cmd.Parameters.Add(spPK_ID);
-			cmd.Parameters.Add(SQLUtility.ParameterIn("@FK_ParentID", SqlDbType.Int, 4, node.FK_ParentID));
-			cmd.Parameters.Add(SQLUtility.ParameterIn("@KeyName", SqlDbType.NVarChar, 200, node.KeyName));
-			cmd.Parameters.Add(SQLUtility.ParameterIn("@KeyType", SqlDbType.Int, 4, node.KeyType));
-			cmd.Parameters.Add(SQLUtility.ParameterIn("@ValueString", SqlDbType.NVarChar, 4000, node.ValueString));
-			cmd.ExecuteNonQuery();
-			ReleaseConnection();
+			try
+			{
+				cmd.Parameters.Add(spPK_ID);
+				cmd.Parameters.Add(SQLUtility.ParameterIn("@FK_ParentID", SqlDbType.Int, 4, node.FK_ParentID));
+				cmd.Parameters.Add(SQLUtility.ParameterIn("@KeyName", SqlDbType.NVarChar, 200, node.KeyName));
+				cmd.Parameters.Add(SQLUtility.ParameterIn("@KeyType", SqlDbType.Int, 4, node.KeyType));
+				cmd.Parameters.Add(SQLUtility.ParameterIn("@ValueString", SqlDbType.NVarChar, 4000, node.ValueString));
+				cmd.ExecuteNonQuery();
+			}
+			finally
+			{
+				ReleaseConnection();
+			}
 			if (node.PK_ID == -1)
 				node.PK_ID = (int)spPK_ID.Value;
 			return node.PK_ID;

@@ -29,10 +29,16 @@ namespace Selsania.Flux.Core.Systems.Workflow.Bases
 		public Task GetTasksByID(int ID) {
 			DataTable dt = new DataTable();
 			this.EstablishConnection();
-			SqlDataAdapter da = base.CreateDataAdapter("coreWFTasksGetByID");
-			da.SelectCommand.Parameters.Add(SQLUtility.ParameterIn("@id", SqlDbType.Int, 4, ID));
-			da.Fill(dt);
-			this.ReleaseConnection();
+			try
+			{
+				SqlDataAdapter da = base.CreateDataAdapter("coreWFTasksGetByID");
+				da.SelectCommand.Parameters.Add(SQLUtility.ParameterIn("@id", SqlDbType.Int, 4, ID));
+				da.Fill(dt);
+			}
+			finally
+			{
+				this.ReleaseConnection();
+			}
 
 			if (dt == null) return null;
 			if (dt.Rows.Count < 1) return null;
@@ -49,11 +55,17 @@ namespace Selsania.Flux.Core.Systems.Workflow.Bases
 		{
 			DataTable dt = new DataTable();
 			this.EstablishConnection();
-			SqlDataAdapter da = base.CreateDataAdapter("coreWFTasksGetNonSystemTasksFor");
-			da.SelectCommand.Parameters.Add(SQLUtility.ParameterIn("@HandlerCodeID", SqlDbType.NVarChar, 50, HandlerCodeID));
-			da.SelectCommand.Parameters.Add(SQLUtility.ParameterIn("@DataID", SqlDbType.Int, 4, DataID ));
-			da.Fill(dt);
-			this.ReleaseConnection();
+			try
+			{
+				SqlDataAdapter da = base.CreateDataAdapter("coreWFTasksGetNonSystemTasksFor");
+				da.SelectCommand.Parameters.Add(SQLUtility.ParameterIn("@HandlerCodeID", SqlDbType.NVarChar, 50, HandlerCodeID));
+				da.SelectCommand.Parameters.Add(SQLUtility.ParameterIn("@DataID", SqlDbType.Int, 4, DataID ));
+				da.Fill(dt);
+			}
+			finally
+			{
+				this.ReleaseConnection();
+			}
 
 			List<Task> list = new List<Task>();
 			foreach( DataRow row in dt.Rows ) list.Add( new Task(row) );
@@ -69,9 +81,15 @@ namespace Selsania.Flux.Core.Systems.Workflow.Bases
 		{
 			DataTable dt = new DataTable();
 			this.EstablishConnection();
-			SqlDataAdapter da = base.CreateDataAdapter("coreWFTasksGetSystemTasksExpired");
-			da.Fill(dt);
-			this.ReleaseConnection();
+			try
+			{
+				SqlDataAdapter da = base.CreateDataAdapter("coreWFTasksGetSystemTasksExpired");
+				da.Fill(dt);
+			}
+			finally
+			{
+				this.ReleaseConnection();
+			}
 
 			List<Task> list = new List<Task>();
 			foreach( DataRow row in dt.Rows ) list.Add( new Task(row) );
@@ -89,11 +107,17 @@ namespace Selsania.Flux.Core.Systems.Workflow.Bases
 			// get the data for given id
 			DataTable dt = new DataTable();
 			this.EstablishConnection();
-			SqlDataAdapter da = base.CreateDataAdapter("coreWFTasksGetOperatorTasks");
-			da.SelectCommand.Parameters.Add(SQLUtility.ParameterIn("@OperatorID", SqlDbType.Int, 4, OperatorID));
-			da.SelectCommand.Parameters.Add(SQLUtility.ParameterIn("@GroupList", SqlDbType.NVarChar, 500, CSVGroupListIDs ));
-			da.Fill(dt);
-			this.ReleaseConnection();
+			try
+			{
+				SqlDataAdapter da = base.CreateDataAdapter("coreWFTasksGetOperatorTasks");
+				da.SelectCommand.Parameters.Add(SQLUtility.ParameterIn("@OperatorID", SqlDbType.Int, 4, OperatorID));
+				da.SelectCommand.Parameters.Add(SQLUtility.ParameterIn("@GroupList", SqlDbType.NVarChar, 500, CSVGroupListIDs ));
+				da.Fill(dt);
+			}
+			finally
+			{
+				this.ReleaseConnection();
+			}
 
 			// filter out duplicates from the dataset
 			List<Task> list = new List<Task>();
@@ -119,10 +143,16 @@ namespace Selsania.Flux.Core.Systems.Workflow.Bases
 		{
 			DataTable dt = new DataTable();
 			this.EstablishConnection();
-			SqlDataAdapter da = base.CreateDataAdapter("coreWFTasksExistForDefinitionID");
-			da.SelectCommand.Parameters.Add(SQLUtility.ParameterIn("@id", SqlDbType.Int, 4, DefinitionID));
-			da.Fill(dt);
-			this.ReleaseConnection();
+			try
+			{
+				SqlDataAdapter da = base.CreateDataAdapter("coreWFTasksExistForDefinitionID");
+				da.SelectCommand.Parameters.Add(SQLUtility.ParameterIn("@id", SqlDbType.Int, 4, DefinitionID));
+				da.Fill(dt);
+			}
+			finally
+			{
+				this.ReleaseConnection();
+			}
 
 			if (dt == null) return false;
 			if (dt.Rows.Count < 1) return false;
@@ -137,22 +167,28 @@ namespace Selsania.Flux.Core.Systems.Workflow.Bases
 			this.EstablishConnection();
 			SqlCommand com = base.CreateSqlCommand("coreWFTasksSave");
 			SqlParameter outPK = SQLUtility.ParameterInOut("@id", SqlDbType.Int, 4, t.PK_ID);
-			com.Parameters.Add(outPK);
-			com.Parameters.Add( SQLUtility.ParameterIn("@HandlerCodeID", SqlDbType.NVarChar, 50, t.HandlerCodeID ));
-			com.Parameters.Add( SQLUtility.ParameterIn("@FK_DefinitionID", SqlDbType.Int, 4, t.FK_DefinitionID));
-			com.Parameters.Add( SQLUtility.ParameterIn("@FK_ProcessID", SqlDbType.Int, 4, t.FK_ProcessID));
-			com.Parameters.Add( SQLUtility.ParameterIn("@FK_TaskingID", SqlDbType.Int, 4, t.FK_TaskingID));
-			com.Parameters.Add( SQLUtility.ParameterIn("@FK_ForOperatorID", SqlDbType.Int, 4, t.FK_ForOperatorID));
-			com.Parameters.Add( SQLUtility.ParameterIn("@FK_ForOperatorGroupID", SqlDbType.Int, 4, t.FK_ForOperatorGroupID));
-			com.Parameters.Add( SQLUtility.ParameterIn("@ForSystem", SqlDbType.Bit, 1, t.ForSystem));
-			com.Parameters.Add( SQLUtility.ParameterIn("@ForSystemExecDT", SqlDbType.DateTime, 8, t.ForSystemExecDT));
-			com.Parameters.Add( SQLUtility.ParameterIn("@StartDT", SqlDbType.DateTime, 8, t.StartDT));
-			com.Parameters.Add( SQLUtility.ParameterIn("@DueDT", SqlDbType.DateTime, 8, t.DueDT));
-			com.Parameters.Add( SQLUtility.ParameterIn("@TaskCaption", SqlDbType.NVarChar, 500, t.TaskCaption));
-			com.Parameters.Add( SQLUtility.ParameterIn("@DataItemText", SqlDbType.NVarChar, 1000, t.DataItemText));
-			com.Parameters.Add( SQLUtility.ParameterIn("@FK_DataID", SqlDbType.Int, 4, t.FK_DataID));
-			com.ExecuteNonQuery();
-			this.ReleaseConnection();
+			try
+			{
+				com.Parameters.Add(outPK);
+				com.Parameters.Add( SQLUtility.ParameterIn("@HandlerCodeID", SqlDbType.NVarChar, 50, t.HandlerCodeID ));
+				com.Parameters.Add( SQLUtility.ParameterIn("@FK_DefinitionID", SqlDbType.Int, 4, t.FK_DefinitionID));
+				com.Parameters.Add( SQLUtility.ParameterIn("@FK_ProcessID", SqlDbType.Int, 4, t.FK_ProcessID));
+				com.Parameters.Add( SQLUtility.ParameterIn("@FK_TaskingID", SqlDbType.Int, 4, t.FK_TaskingID));
+				com.Parameters.Add( SQLUtility.ParameterIn("@FK_ForOperatorID", SqlDbType.Int, 4, t.FK_ForOperatorID));
+				com.Parameters.Add( SQLUtility.ParameterIn("@FK_ForOperatorGroupID", SqlDbType.Int, 4, t.FK_ForOperatorGroupID));
+				com.Parameters.Add( SQLUtility.ParameterIn("@ForSystem", SqlDbType.Bit, 1, t.ForSystem));
+				com.Parameters.Add( SQLUtility.ParameterIn("@ForSystemExecDT", SqlDbType.DateTime, 8, t.ForSystemExecDT));
+				com.Parameters.Add( SQLUtility.ParameterIn("@StartDT", SqlDbType.DateTime, 8, t.StartDT));
+				com.Parameters.Add( SQLUtility.ParameterIn("@DueDT", SqlDbType.DateTime, 8, t.DueDT));
+				com.Parameters.Add( SQLUtility.ParameterIn("@TaskCaption", SqlDbType.NVarChar, 500, t.TaskCaption));
+				com.Parameters.Add( SQLUtility.ParameterIn("@DataItemText", SqlDbType.NVarChar, 1000, t.DataItemText));
+				com.Parameters.Add( SQLUtility.ParameterIn("@FK_DataID", SqlDbType.Int, 4, t.FK_DataID));
+				com.ExecuteNonQuery();
+			}
+			finally
+			{
+				this.ReleaseConnection();
+			}
 
 			if (t.PK_ID == -1) t.PK_ID = (int) outPK.Value;
 			return t.PK_ID;
@@ -166,10 +202,16 @@ namespace Selsania.Flux.Core.Systems.Workflow.Bases
 		public bool DeleteByID( int ID )
 		{
 			this.EstablishConnection();
-			SqlCommand com = base.CreateSqlCommand("coreWFTasksDeleteByID");
-			com.Parameters.Add(SQLUtility.ParameterIn("@id", SqlDbType.Int, 4, ID));
-			com.ExecuteNonQuery();
-			this.ReleaseConnection();
+			try
+			{
+				SqlCommand com = base.CreateSqlCommand("coreWFTasksDeleteByID");
+				com.Parameters.Add(SQLUtility.ParameterIn("@id", SqlDbType.Int, 4, ID));
+				com.ExecuteNonQuery();
+			}
+			finally
+			{
+				this.ReleaseConnection();
+			}
 			return true;
 		}
 
@@ -180,10 +222,16 @@ namespace Selsania.Flux.Core.Systems.Workflow.Bases
 		public bool DeleteByTaskingID( int TaskingID )
 		{
 			this.EstablishConnection();
-			SqlCommand com = base.CreateSqlCommand("coreWFTasksDeleteByTskingID");
-			com.Parameters.Add(SQLUtility.ParameterIn("@id", SqlDbType.Int, 4, TaskingID));
-			com.ExecuteNonQuery();
-			this.ReleaseConnection();
+			try
+			{
+				SqlCommand com = base.CreateSqlCommand("coreWFTasksDeleteByTskingID");
+				com.Parameters.Add(SQLUtility.ParameterIn("@id", SqlDbType.Int, 4, TaskingID));
+				com.ExecuteNonQuery();
+			}
+			finally
+			{
+				this.ReleaseConnection();
+			}
 			return true;
 		}
 
@@ -194,10 +242,16 @@ namespace Selsania.Flux.Core.Systems.Workflow.Bases
 		public bool DeleteByProcessID( int ProcessID )
 		{
 			this.EstablishConnection();
-			SqlCommand com = base.CreateSqlCommand("coreWFTasksDeleteByProcessID");
-			com.Parameters.Add(SQLUtility.ParameterIn("@id", SqlDbType.Int, 4, ProcessID));
-			com.ExecuteNonQuery();
-			this.ReleaseConnection();
+			try
+			{
+				SqlCommand com = base.CreateSqlCommand("coreWFTasksDeleteByProcessID");
+				com.Parameters.Add(SQLUtility.ParameterIn("@id", SqlDbType.Int, 4, ProcessID));
+				com.ExecuteNonQuery();
+			}
+			finally
+			{
+				this.ReleaseConnection();
+			}
 			return true;
 		}
 
@@ -208,10 +262,16 @@ namespace Selsania.Flux.Core.Systems.Workflow.Bases
 		public bool DeleteByDefinitionID( int DefinitionID )
 		{
 			this.EstablishConnection();
-			SqlCommand com = base.CreateSqlCommand("coreWFTasksDeleteByDefinitionID");
-			com.Parameters.Add(SQLUtility.ParameterIn("@id", SqlDbType.Int, 4, DefinitionID));
-			com.ExecuteNonQuery();
-			this.ReleaseConnection();
+			try
+			{
+				SqlCommand com = base.CreateSqlCommand("coreWFTasksDeleteByDefinitionID");
+				com.Parameters.Add(SQLUtility.ParameterIn("@id", SqlDbType.Int, 4, DefinitionID));
+				com.ExecuteNonQuery();
+			}
+			finally
+			{
+				this.ReleaseConnection();
+			}
 			return true;
 		}
 
@@ -223,11 +283,17 @@ namespace Selsania.Flux.Core.Systems.Workflow.Bases
 		public bool DeleteByHandlerAndDataID( string HandlerCodeID, int DataID )
 		{
 			this.EstablishConnection();
-			SqlCommand com = base.CreateSqlCommand("coreWFTasksDeleteByHandlerAndDataID");
-			com.Parameters.Add(SQLUtility.ParameterIn("@HandlerCodeID", SqlDbType.NVarChar, 50, HandlerCodeID));
-			com.Parameters.Add(SQLUtility.ParameterIn("@DataID", SqlDbType.Int, 4, DataID ));
-			com.ExecuteNonQuery();
-			this.ReleaseConnection();
+			try
+			{
+				SqlCommand com = base.CreateSqlCommand("coreWFTasksDeleteByHandlerAndDataID");
+				com.Parameters.Add(SQLUtility.ParameterIn("@HandlerCodeID", SqlDbType.NVarChar, 50, HandlerCodeID));
+				com.Parameters.Add(SQLUtility.ParameterIn("@DataID", SqlDbType.Int, 4, DataID ));
+				com.ExecuteNonQuery();
+			}
+			finally
+			{
+				this.ReleaseConnection();
+			}
 			return true;
 		}
 
@@ -239,11 +305,17 @@ namespace Selsania.Flux.Core.Systems.Workflow.Bases
 		public bool DeleteByTaskingAndDataID( int TaskingID, int DataID )
 		{
 			this.EstablishConnection();
-			SqlCommand com = base.CreateSqlCommand("coreWFTasksDeleteByTaskingAndDataID");
-			com.Parameters.Add(SQLUtility.ParameterIn("@TaskingID", SqlDbType.Int, 4, TaskingID));
-			com.Parameters.Add(SQLUtility.ParameterIn("@DataID", SqlDbType.Int, 4, DataID ));
-			com.ExecuteNonQuery();
-			this.ReleaseConnection();
+			try
+			{
+				SqlCommand com = base.CreateSqlCommand("coreWFTasksDeleteByTaskingAndDataID");
+				com.Parameters.Add(SQLUtility.ParameterIn("@TaskingID", SqlDbType.Int, 4, TaskingID));
+				com.Parameters.Add(SQLUtility.ParameterIn("@DataID", SqlDbType.Int, 4, DataID ));
+				com.ExecuteNonQuery();
+			}
+			finally
+			{
+				this.ReleaseConnection();
+			}
 			return true;
 		}
 	}

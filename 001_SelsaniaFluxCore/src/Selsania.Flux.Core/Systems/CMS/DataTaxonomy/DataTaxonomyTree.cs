@@ -24,10 +24,16 @@ namespace Selsania.Flux.Core.Systems.CMS.DataTaxonomy
         {
             DataTable dt = new DataTable();
             EstablishConnection();
-            SqlDataAdapter da = CreateDataAdapter("coreCmsTaxonomyGetByID");
-            da.SelectCommand.Parameters.Add(SQLUtility.ParameterIn("@id", SqlDbType.Int, 4, ID));
-            da.Fill(dt);
-            ReleaseConnection();
+            try
+            {
+                SqlDataAdapter da = CreateDataAdapter("coreCmsTaxonomyGetByID");
+                da.SelectCommand.Parameters.Add(SQLUtility.ParameterIn("@id", SqlDbType.Int, 4, ID));
+                da.Fill(dt);
+            }
+            finally
+            {
+                ReleaseConnection();
+            }
             if (dt.Rows.Count < 1)
                 return null;
             return new DataTaxonomyNode(dt.Rows[0]);
@@ -37,10 +43,16 @@ namespace Selsania.Flux.Core.Systems.CMS.DataTaxonomy
         {
             DataTable dt = new DataTable();
             EstablishConnection();
-            SqlDataAdapter da = CreateDataAdapter("coreCmsTaxonomyGetForParentID");
-            da.SelectCommand.Parameters.Add(SQLUtility.ParameterIn("@parentid", SqlDbType.Int, 4, ParentID));
-            da.Fill(dt);
-            ReleaseConnection();
+            try
+            {
+                SqlDataAdapter da = CreateDataAdapter("coreCmsTaxonomyGetForParentID");
+                da.SelectCommand.Parameters.Add(SQLUtility.ParameterIn("@parentid", SqlDbType.Int, 4, ParentID));
+                da.Fill(dt);
+            }
+            finally
+            {
+                ReleaseConnection();
+            }
             List<DataTaxonomyNode> Result = new List<DataTaxonomyNode>();
             foreach (DataRow row in dt.Rows)
                 Result.Add(new DataTaxonomyNode(row));
@@ -52,11 +64,17 @@ namespace Selsania.Flux.Core.Systems.CMS.DataTaxonomy
         {
             DataTable dt = new DataTable();
             EstablishConnection();
-            SqlDataAdapter da = CreateDataAdapter("coreCmsTaxonomyGetByParentAndName");
-            da.SelectCommand.Parameters.Add(SQLUtility.ParameterIn("@parentid", SqlDbType.Int, 4, ParentID));
-            da.SelectCommand.Parameters.Add(SQLUtility.ParameterIn("@name", SqlDbType.NVarChar, 200, Name));
-            da.Fill(dt);
-            ReleaseConnection();
+            try
+            {
+                SqlDataAdapter da = CreateDataAdapter("coreCmsTaxonomyGetByParentAndName");
+                da.SelectCommand.Parameters.Add(SQLUtility.ParameterIn("@parentid", SqlDbType.Int, 4, ParentID));
+                da.SelectCommand.Parameters.Add(SQLUtility.ParameterIn("@name", SqlDbType.NVarChar, 200, Name));
+                da.Fill(dt);
+            }
+            finally
+            {
+                ReleaseConnection();
+            }
             if (dt.Rows.Count < 1)
                 return null;
             return new DataTaxonomyNode(dt.Rows[0]);

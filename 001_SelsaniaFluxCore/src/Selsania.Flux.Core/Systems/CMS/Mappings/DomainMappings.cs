@@ -36,9 +36,15 @@ namespace Selsania.Flux.Core.Systems.CMS.Mappings
             List<DomainMapping> _rv = new List<DomainMapping>();
             DataTable dtble = new DataTable();
             this.EstablishConnection();
-            SqlDataAdapter sqldta = this.CreateDataAdapter("coreCMSMapGetAll");
-            sqldta.Fill(dtble);
-            this.ReleaseConnection();
+            try
+            {
+                SqlDataAdapter sqldta = this.CreateDataAdapter("coreCMSMapGetAll");
+                sqldta.Fill(dtble);
+            }
+            finally
+            {
+                this.ReleaseConnection();
+            }
             foreach (DataRow drow in dtble.Rows)
             {
                 _rv.Add(new DomainMapping(drow));
@@ -55,10 +61,16 @@ namespace Selsania.Flux.Core.Systems.CMS.Mappings
         {
             DataTable dtble = new DataTable();
             this.EstablishConnection();
-            SqlDataAdapter sqldta = this.CreateDataAdapter("coreCMSMapGetByID");
-            sqldta.SelectCommand.Parameters.Add(SQLUtility.ParameterIn("@id", SqlDbType.Int, 4, ID));
-            sqldta.Fill(dtble);
-            this.ReleaseConnection();
+            try
+            {
+                SqlDataAdapter sqldta = this.CreateDataAdapter("coreCMSMapGetByID");
+                sqldta.SelectCommand.Parameters.Add(SQLUtility.ParameterIn("@id", SqlDbType.Int, 4, ID));
+                sqldta.Fill(dtble);
+            }
+            finally
+            {
+                this.ReleaseConnection();
+            }
             if (dtble == null) return null;
             if (dtble.Rows.Count < 1) return null;
             return new DomainMapping(dtble.Rows[0]);
@@ -73,10 +85,16 @@ namespace Selsania.Flux.Core.Systems.CMS.Mappings
         {
             DataTable dtble = new DataTable();
             this.EstablishConnection();
-            SqlDataAdapter sqldta = this.CreateDataAdapter("coreCMSMapGetByDomain");
-            sqldta.SelectCommand.Parameters.Add(SQLUtility.ParameterIn("@Domain", SqlDbType.NVarChar, 500, Domain));
-            sqldta.Fill(dtble);
-            this.ReleaseConnection();
+            try
+            {
+                SqlDataAdapter sqldta = this.CreateDataAdapter("coreCMSMapGetByDomain");
+                sqldta.SelectCommand.Parameters.Add(SQLUtility.ParameterIn("@Domain", SqlDbType.NVarChar, 500, Domain));
+                sqldta.Fill(dtble);
+            }
+            finally
+            {
+                this.ReleaseConnection();
+            }
             if (dtble == null) return null;
             if (dtble.Rows.Count < 1) return null;
             return new DomainMapping(dtble.Rows[0]);
@@ -92,12 +110,18 @@ namespace Selsania.Flux.Core.Systems.CMS.Mappings
             this.EstablishConnection();
             SqlCommand cmd = this.CreateSqlCommand("coreCMSMapSave");
             SqlParameter pkidp = SQLUtility.ParameterInOut("@id", SqlDbType.Int, 4, map.PK_ID);
-            cmd.Parameters.Add(pkidp);
-            cmd.Parameters.Add(SQLUtility.ParameterIn("@Domain", SqlDbType.NVarChar, 500, map.Domain));
-            cmd.Parameters.Add(SQLUtility.ParameterIn("@FK_Homepage", SqlDbType.Int, 4, map.FK_Homepage));
-            cmd.Parameters.Add(SQLUtility.ParameterIn("@FK_Rootpage", SqlDbType.Int, 4, map.FK_Rootpage));
-            cmd.ExecuteNonQuery();
-            this.ReleaseConnection();
+            try
+            {
+                cmd.Parameters.Add(pkidp);
+                cmd.Parameters.Add(SQLUtility.ParameterIn("@Domain", SqlDbType.NVarChar, 500, map.Domain));
+                cmd.Parameters.Add(SQLUtility.ParameterIn("@FK_Homepage", SqlDbType.Int, 4, map.FK_Homepage));
+                cmd.Parameters.Add(SQLUtility.ParameterIn("@FK_Rootpage", SqlDbType.Int, 4, map.FK_Rootpage));
+                cmd.ExecuteNonQuery();
+            }
+            finally
+            {
+                this.ReleaseConnection();
+            }
             if (map.PK_ID == -1) map.PK_ID = (int)pkidp.Value;
             return map.PK_ID;
         }
@@ -109,10 +133,16 @@ namespace Selsania.Flux.Core.Systems.CMS.Mappings
         public void DeleteByID(int ID)
         {
             this.EstablishConnection();
-            SqlCommand cmd = this.CreateSqlCommand("coreCMSMapDelete");
-            cmd.Parameters.Add(SQLUtility.ParameterIn("@id", SqlDbType.Int, 4, ID));
-            cmd.ExecuteNonQuery();
-            this.ReleaseConnection();
+            try
+            {
+                SqlCommand cmd = this.CreateSqlCommand("coreCMSMapDelete");
+                cmd.Parameters.Add(SQLUtility.ParameterIn("@id", SqlDbType.Int, 4, ID));
+                cmd.ExecuteNonQuery();
+            }
+            finally
+            {
+                this.ReleaseConnection();
+            }
         }
     }
 }

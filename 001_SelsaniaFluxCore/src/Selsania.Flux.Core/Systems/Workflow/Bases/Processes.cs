@@ -51,10 +51,16 @@ namespace Selsania.Flux.Core.Systems.Workflow.Bases
 		{
 			System.Data.DataTable dt = new System.Data.DataTable();
 			this.EstablishConnection();
-			System.Data.SqlClient.SqlDataAdapter Adapter = base.CreateDataAdapter("coreWFProcessGetByDefinitionID");
-			Adapter.SelectCommand.Parameters.Add(Selsania.Flux.Core.Data.SQLUtility.ParameterIn("@id", System.Data.SqlDbType.Int, 4, DefinitionID));
-			Adapter.Fill(dt);
-			this.ReleaseConnection();
+			try
+			{
+				System.Data.SqlClient.SqlDataAdapter Adapter = base.CreateDataAdapter("coreWFProcessGetByDefinitionID");
+				Adapter.SelectCommand.Parameters.Add(Selsania.Flux.Core.Data.SQLUtility.ParameterIn("@id", System.Data.SqlDbType.Int, 4, DefinitionID));
+				Adapter.Fill(dt);
+			}
+			finally
+			{
+				this.ReleaseConnection();
+			}
 
 			List<Process> lst = new List<Process>();
 			foreach (System.Data.DataRow dr in dt.Rows)
@@ -90,10 +96,16 @@ namespace Selsania.Flux.Core.Systems.Workflow.Bases
 		{
 			System.Data.DataTable dt = new System.Data.DataTable();
 			this.EstablishConnection();
-			System.Data.SqlClient.SqlDataAdapter Adapter = base.CreateDataAdapter("coreWFProcessGetByID");
-			Adapter.SelectCommand.Parameters.Add(Selsania.Flux.Core.Data.SQLUtility.ParameterIn("@id", System.Data.SqlDbType.Int, 4, ID));
-			Adapter.Fill(dt);
-			this.ReleaseConnection();
+			try
+			{
+				System.Data.SqlClient.SqlDataAdapter Adapter = base.CreateDataAdapter("coreWFProcessGetByID");
+				Adapter.SelectCommand.Parameters.Add(Selsania.Flux.Core.Data.SQLUtility.ParameterIn("@id", System.Data.SqlDbType.Int, 4, ID));
+				Adapter.Fill(dt);
+			}
+			finally
+			{
+				this.ReleaseConnection();
+			}
 
 			if (dt == null) return null;
 			if (dt.Rows.Count < 1) return null;
@@ -114,15 +126,21 @@ namespace Selsania.Flux.Core.Systems.Workflow.Bases
 			this.EstablishConnection();
 			System.Data.SqlClient.SqlCommand cmd = base.CreateSqlCommand("coreWFProcessSave");
 			System.Data.SqlClient.SqlParameter pkid = Selsania.Flux.Core.Data.SQLUtility.ParameterInOut("@id", System.Data.SqlDbType.Int, 4, process.PK_ID);
-			cmd.Parameters.Add(pkid);
-			cmd.Parameters.Add(Selsania.Flux.Core.Data.SQLUtility.ParameterIn("@FK_DefinitionID", System.Data.SqlDbType.Int, 4, process.FK_DefinitionID));
-			cmd.Parameters.Add(Selsania.Flux.Core.Data.SQLUtility.ParameterIn("@ProcessName", System.Data.SqlDbType.NVarChar, 500, process.ProcessName));
-			cmd.Parameters.Add(Selsania.Flux.Core.Data.SQLUtility.ParameterIn("@ProcessType", System.Data.SqlDbType.Int, 4, (int)process.ProcessType));
-			cmd.Parameters.Add(Selsania.Flux.Core.Data.SQLUtility.ParameterIn("@DataCanView", System.Data.SqlDbType.Bit, 1, process.DataCanView));
-			cmd.Parameters.Add(Selsania.Flux.Core.Data.SQLUtility.ParameterIn("@DataCanEdit", System.Data.SqlDbType.Bit, 1, process.DataCanEdit));
-			cmd.Parameters.Add(Selsania.Flux.Core.Data.SQLUtility.ParameterIn("@Rank", System.Data.SqlDbType.Int, 4, process.Rank));
-			cmd.ExecuteNonQuery();
-			this.ReleaseConnection();
+			try
+			{
+				cmd.Parameters.Add(pkid);
+				cmd.Parameters.Add(Selsania.Flux.Core.Data.SQLUtility.ParameterIn("@FK_DefinitionID", System.Data.SqlDbType.Int, 4, process.FK_DefinitionID));
+				cmd.Parameters.Add(Selsania.Flux.Core.Data.SQLUtility.ParameterIn("@ProcessName", System.Data.SqlDbType.NVarChar, 500, process.ProcessName));
+				cmd.Parameters.Add(Selsania.Flux.Core.Data.SQLUtility.ParameterIn("@ProcessType", System.Data.SqlDbType.Int, 4, (int)process.ProcessType));
+				cmd.Parameters.Add(Selsania.Flux.Core.Data.SQLUtility.ParameterIn("@DataCanView", System.Data.SqlDbType.Bit, 1, process.DataCanView));
+				cmd.Parameters.Add(Selsania.Flux.Core.Data.SQLUtility.ParameterIn("@DataCanEdit", System.Data.SqlDbType.Bit, 1, process.DataCanEdit));
+				cmd.Parameters.Add(Selsania.Flux.Core.Data.SQLUtility.ParameterIn("@Rank", System.Data.SqlDbType.Int, 4, process.Rank));
+				cmd.ExecuteNonQuery();
+			}
+			finally
+			{
+				this.ReleaseConnection();
+			}
 			if (process.PK_ID <= 0) process.PK_ID = (int)pkid.Value;
 			return process.PK_ID;
 		}
@@ -138,10 +156,16 @@ namespace Selsania.Flux.Core.Systems.Workflow.Bases
         public bool DeleteByID(int ID)
         {
             this.EstablishConnection();
-            System.Data.SqlClient.SqlCommand cmd = base.CreateSqlCommand("coreWFProcessDeleteByID");
-            cmd.Parameters.Add(Selsania.Flux.Core.Data.SQLUtility.ParameterIn("@id", System.Data.SqlDbType.Int, 4, ID));
-            cmd.ExecuteNonQuery();
-            this.ReleaseConnection();
+            try
+            {
+                System.Data.SqlClient.SqlCommand cmd = base.CreateSqlCommand("coreWFProcessDeleteByID");
+                cmd.Parameters.Add(Selsania.Flux.Core.Data.SQLUtility.ParameterIn("@id", System.Data.SqlDbType.Int, 4, ID));
+                cmd.ExecuteNonQuery();
+            }
+            finally
+            {
+                this.ReleaseConnection();
+            }
             return true;
         }
         #endregion

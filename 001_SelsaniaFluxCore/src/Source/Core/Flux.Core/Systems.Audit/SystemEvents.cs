@@ -20,9 +20,15 @@ namespace Selsania.Flux.Core.Systems.Audit
             List<string> Results = new List<string>();
             DataTable dtbl = new DataTable();
             EstablishConnection();
-            SqlDataAdapter ad = CreateDataAdapter("coreAuditGetEventClasses");
-            ad.Fill(dtbl);
-            ReleaseConnection();
+            try
+            {
+                SqlDataAdapter ad = CreateDataAdapter("coreAuditGetEventClasses");
+                ad.Fill(dtbl);
+            }
+            finally
+            {
+                ReleaseConnection();
+            }
             
             foreach (DataRow row in dtbl.Rows)
                 Results.Add((string)row["Class"]);
@@ -35,10 +41,16 @@ namespace Selsania.Flux.Core.Systems.Audit
             List<string> Results = new List<string>();
             DataTable dtbl = new DataTable();
             EstablishConnection();
-            SqlDataAdapter ad = CreateDataAdapter("coreAuditGetEventClassesInType");
-            ad.SelectCommand.Parameters.Add(SQLUtility.ParameterIn("@typeid", SqlDbType.Int, 4, (int)ForType));
-            ad.Fill(dtbl);
-            ReleaseConnection();
+            try
+            {
+                SqlDataAdapter ad = CreateDataAdapter("coreAuditGetEventClassesInType");
+                ad.SelectCommand.Parameters.Add(SQLUtility.ParameterIn("@typeid", SqlDbType.Int, 4, (int)ForType));
+                ad.Fill(dtbl);
+            }
+            finally
+            {
+                ReleaseConnection();
+            }
 
             foreach (DataRow row in dtbl.Rows)
                 Results.Add((string)row["Class"]);
@@ -51,9 +63,15 @@ namespace Selsania.Flux.Core.Systems.Audit
             List<string> Results = new List<string>();
             DataTable dtbl = new DataTable();
             EstablishConnection();
-            SqlDataAdapter ad = CreateDataAdapter("coreAuditGetApplicationClasses");
-            ad.Fill(dtbl);
-            ReleaseConnection();
+            try
+            {
+                SqlDataAdapter ad = CreateDataAdapter("coreAuditGetApplicationClasses");
+                ad.Fill(dtbl);
+            }
+            finally
+            {
+                ReleaseConnection();
+            }
 
             foreach (DataRow row in dtbl.Rows)
                 Results.Add((string)row["App"]);
@@ -66,10 +84,16 @@ namespace Selsania.Flux.Core.Systems.Audit
             List<string> Results = new List<string>();
             DataTable dtbl = new DataTable();
             EstablishConnection();
-            SqlDataAdapter ad = CreateDataAdapter("coreAuditGetApplicationClassesInEventClass");
-            ad.SelectCommand.Parameters.Add(SQLUtility.ParameterIn("@eventClass", SqlDbType.NVarChar, 50, EventClass));
-            ad.Fill(dtbl);
-            ReleaseConnection();
+            try
+            {
+                SqlDataAdapter ad = CreateDataAdapter("coreAuditGetApplicationClassesInEventClass");
+                ad.SelectCommand.Parameters.Add(SQLUtility.ParameterIn("@eventClass", SqlDbType.NVarChar, 50, EventClass));
+                ad.Fill(dtbl);
+            }
+            finally
+            {
+                ReleaseConnection();
+            }
 
             foreach (DataRow row in dtbl.Rows)
                 Results.Add((string)row["App"]);
@@ -82,11 +106,17 @@ namespace Selsania.Flux.Core.Systems.Audit
             List<string> Results = new List<string>();
             DataTable dtbl = new DataTable();
             EstablishConnection();
-            SqlDataAdapter ad = CreateDataAdapter("coreAuditGetApplicationClassesInEventClassForType");
-            ad.SelectCommand.Parameters.Add(SQLUtility.ParameterIn("@eventClass", SqlDbType.NVarChar, 50, EventClass));
-            ad.SelectCommand.Parameters.Add(SQLUtility.ParameterIn("@typeID", SqlDbType.Int, 4, (int)ForType));
-            ad.Fill(dtbl);
-            ReleaseConnection();
+            try
+            {
+                SqlDataAdapter ad = CreateDataAdapter("coreAuditGetApplicationClassesInEventClassForType");
+                ad.SelectCommand.Parameters.Add(SQLUtility.ParameterIn("@eventClass", SqlDbType.NVarChar, 50, EventClass));
+                ad.SelectCommand.Parameters.Add(SQLUtility.ParameterIn("@typeID", SqlDbType.Int, 4, (int)ForType));
+                ad.Fill(dtbl);
+            }
+            finally
+            {
+                ReleaseConnection();
+            }
             foreach (DataRow row in dtbl.Rows)
                 Results.Add((string)row["App"]);
 
@@ -107,11 +137,17 @@ namespace Selsania.Flux.Core.Systems.Audit
             List<SystemEvent> Results = new List<SystemEvent>();
             DataTable dtbl = new DataTable();
             EstablishConnection();
-            SqlDataAdapter ad = CreateDataAdapter("coreAuditGetEventsForClassApp");
-            ad.SelectCommand.Parameters.Add(SQLUtility.ParameterIn("@eventClass", SqlDbType.NVarChar, 50, EventClass));
-            ad.SelectCommand.Parameters.Add(SQLUtility.ParameterIn("@appName", SqlDbType.NVarChar, 200, AppName));
-            ad.Fill(dtbl);
-            ReleaseConnection();
+            try
+            {
+                SqlDataAdapter ad = CreateDataAdapter("coreAuditGetEventsForClassApp");
+                ad.SelectCommand.Parameters.Add(SQLUtility.ParameterIn("@eventClass", SqlDbType.NVarChar, 50, EventClass));
+                ad.SelectCommand.Parameters.Add(SQLUtility.ParameterIn("@appName", SqlDbType.NVarChar, 200, AppName));
+                ad.Fill(dtbl);
+            }
+            finally
+            {
+                ReleaseConnection();
+            }
 
             foreach (DataRow row in dtbl.Rows)
                 Results.Add(new SystemEvent(row));
@@ -129,12 +165,18 @@ namespace Selsania.Flux.Core.Systems.Audit
             List<SystemEvent> Results = new List<SystemEvent>();
             DataTable dtbl = new DataTable();
             EstablishConnection();
-            SqlDataAdapter ad = CreateDataAdapter("coreAuditGetEventsForClassAppAndType");
-            ad.SelectCommand.Parameters.Add(SQLUtility.ParameterIn("@eventClass", SqlDbType.NVarChar, 50, EventClass));
-            ad.SelectCommand.Parameters.Add(SQLUtility.ParameterIn("@appName", SqlDbType.NVarChar, 200, AppName));
-            ad.SelectCommand.Parameters.Add(SQLUtility.ParameterIn("@typeid", SqlDbType.Int, 4, ForType));
-            ad.Fill(dtbl);
-            ReleaseConnection();
+            try
+            {
+                SqlDataAdapter ad = CreateDataAdapter("coreAuditGetEventsForClassAppAndType");
+                ad.SelectCommand.Parameters.Add(SQLUtility.ParameterIn("@eventClass", SqlDbType.NVarChar, 50, EventClass));
+                ad.SelectCommand.Parameters.Add(SQLUtility.ParameterIn("@appName", SqlDbType.NVarChar, 200, AppName));
+                ad.SelectCommand.Parameters.Add(SQLUtility.ParameterIn("@typeid", SqlDbType.Int, 4, ForType));
+                ad.Fill(dtbl);
+            }
+            finally
+            {
+                ReleaseConnection();
+            }
 
             foreach (DataRow row in dtbl.Rows)
                 Results.Add(new SystemEvent(row));
@@ -151,17 +193,23 @@ namespace Selsania.Flux.Core.Systems.Audit
             //Create an execute a command
             DataTable dtbl = new DataTable();
             EstablishConnection();
-            SqlDataAdapter ad = CreateDataAdapter("coreAuditSearchEvents");
-            ad.SelectCommand.Parameters.Add(SQLUtility.ParameterIn("@searchText", SqlDbType.NVarChar, 1024, txt));
-            ad.SelectCommand.Parameters.Add(SQLUtility.ParameterIn("@severity", SqlDbType.Int, 4, minSeverity));
-            ad.SelectCommand.Parameters.Add(SQLUtility.ParameterIn("@uid", SqlDbType.Int, 4, UserID));
-            ad.SelectCommand.Parameters.Add(SQLUtility.ParameterIn("@typeid", SqlDbType.Int, 4, type));
-            ad.SelectCommand.Parameters.Add(SQLUtility.ParameterIn("@class", SqlDbType.NVarChar, 50, EventClass));
-            ad.SelectCommand.Parameters.Add(SQLUtility.ParameterIn("@app", SqlDbType.NVarChar, 200, AppClass));
-            ad.SelectCommand.Parameters.Add(SQLUtility.ParameterIn("@start", SqlDbType.DateTime, 8, start));
-            ad.SelectCommand.Parameters.Add(SQLUtility.ParameterIn("@end", SqlDbType.DateTime, 8, endt));
-            ad.Fill(dtbl);
-            ReleaseConnection();
+            try
+            {
+                SqlDataAdapter ad = CreateDataAdapter("coreAuditSearchEvents");
+                ad.SelectCommand.Parameters.Add(SQLUtility.ParameterIn("@searchText", SqlDbType.NVarChar, 1024, txt));
+                ad.SelectCommand.Parameters.Add(SQLUtility.ParameterIn("@severity", SqlDbType.Int, 4, minSeverity));
+                ad.SelectCommand.Parameters.Add(SQLUtility.ParameterIn("@uid", SqlDbType.Int, 4, UserID));
+                ad.SelectCommand.Parameters.Add(SQLUtility.ParameterIn("@typeid", SqlDbType.Int, 4, type));
+                ad.SelectCommand.Parameters.Add(SQLUtility.ParameterIn("@class", SqlDbType.NVarChar, 50, EventClass));
+                ad.SelectCommand.Parameters.Add(SQLUtility.ParameterIn("@app", SqlDbType.NVarChar, 200, AppClass));
+                ad.SelectCommand.Parameters.Add(SQLUtility.ParameterIn("@start", SqlDbType.DateTime, 8, start));
+                ad.SelectCommand.Parameters.Add(SQLUtility.ParameterIn("@end", SqlDbType.DateTime, 8, endt));
+                ad.Fill(dtbl);
+            }
+            finally
+            {
+                ReleaseConnection();
+            }
 
             //Add each item to the results
             foreach (DataRow row in dtbl.Rows)
@@ -177,18 +225,30 @@ namespace Selsania.Flux.Core.Systems.Audit
         public void ClearLogs()
         {
             EstablishConnection();
-            SqlCommand cmd = CreateSqlCommand("coreAuditClearLogs");
-            cmd.ExecuteNonQuery();
-            ReleaseConnection();
+            try
+            {
+                SqlCommand cmd = CreateSqlCommand("coreAuditClearLogs");
+                cmd.ExecuteNonQuery();
+            }
+            finally
+            {
+                ReleaseConnection();
+            }
         }
 
         public void ClearLogsBefore(DateTime EarlierThan)
         {
             EstablishConnection();
-            SqlCommand cmd = CreateSqlCommand("coreAuditClearLogsBefore");
-            cmd.Parameters.Add(SQLUtility.ParameterIn("@dtstamp", SqlDbType.DateTime, 8, EarlierThan));
-            cmd.ExecuteNonQuery();
-            ReleaseConnection();
+            try
+            {
+                SqlCommand cmd = CreateSqlCommand("coreAuditClearLogsBefore");
+                cmd.Parameters.Add(SQLUtility.ParameterIn("@dtstamp", SqlDbType.DateTime, 8, EarlierThan));
+                cmd.ExecuteNonQuery();
+            }
+            finally
+            {
+                ReleaseConnection();
+            }
         }
         
         #endregion
@@ -225,15 +285,21 @@ namespace Selsania.Flux.Core.Systems.Audit
             if (Pass)
             {
                 EstablishConnection();
-                SqlCommand cmd = CreateSqlCommand("coreAuditRaise");
-                cmd.Parameters.Add(SQLUtility.ParameterIn("@uid", SqlDbType.Int, 4, UserID));
-                cmd.Parameters.Add(SQLUtility.ParameterIn("@sid", SqlDbType.Int, 4, severity));
-                cmd.Parameters.Add(SQLUtility.ParameterIn("@tid", SqlDbType.Int, 4, type));
-                cmd.Parameters.Add(SQLUtility.ParameterIn("@class", SqlDbType.NVarChar, 50, EventClass));
-                cmd.Parameters.Add(SQLUtility.ParameterIn("@app", SqlDbType.NVarChar, 200, EventApp));
-                cmd.Parameters.Add(SQLUtility.ParameterIn("@message", SqlDbType.NVarChar, 1024, String.Format(MessageFormat, args)));
-                cmd.ExecuteNonQuery();
-                ReleaseConnection();
+                try
+                {
+                    SqlCommand cmd = CreateSqlCommand("coreAuditRaise");
+                    cmd.Parameters.Add(SQLUtility.ParameterIn("@uid", SqlDbType.Int, 4, UserID));
+                    cmd.Parameters.Add(SQLUtility.ParameterIn("@sid", SqlDbType.Int, 4, severity));
+                    cmd.Parameters.Add(SQLUtility.ParameterIn("@tid", SqlDbType.Int, 4, type));
+                    cmd.Parameters.Add(SQLUtility.ParameterIn("@class", SqlDbType.NVarChar, 50, EventClass));
+                    cmd.Parameters.Add(SQLUtility.ParameterIn("@app", SqlDbType.NVarChar, 200, EventApp));
+                    cmd.Parameters.Add(SQLUtility.ParameterIn("@message", SqlDbType.NVarChar, 1024, String.Format(MessageFormat, args)));
+                    cmd.ExecuteNonQuery();
+                }
+                finally
+                {
+                    ReleaseConnection();
+                }
             }
         }
 

@@ -27,9 +27,15 @@ namespace Example.Workflow.Objects
         {
             DataTable dt = new DataTable();
             EstablishConnection();
-            SqlDataAdapter da = CreateDataAdapter("egTeleGetAll");
-            da.Fill(dt);
-            ReleaseConnection();
+            try
+            {
+                SqlDataAdapter da = CreateDataAdapter("egTeleGetAll");
+                da.Fill(dt);
+            }
+            finally
+            {
+                ReleaseConnection();
+            }
 
             List<TelephoneBookEntry> Entries = new List<TelephoneBookEntry>();
             foreach (DataRow row in dt.Rows)
@@ -48,10 +54,16 @@ namespace Example.Workflow.Objects
         {
             DataTable dt = new DataTable();
             EstablishConnection();
-            SqlDataAdapter da = CreateDataAdapter("egTeleGetForWF");
-            da.SelectCommand.Parameters.Add(SQLUtility.ParameterIn("@wfid",SqlDbType.Int, 4, DefinitionID));
-            da.Fill(dt);
-            ReleaseConnection();
+            try
+            {
+                SqlDataAdapter da = CreateDataAdapter("egTeleGetForWF");
+                da.SelectCommand.Parameters.Add(SQLUtility.ParameterIn("@wfid",SqlDbType.Int, 4, DefinitionID));
+                da.Fill(dt);
+            }
+            finally
+            {
+                ReleaseConnection();
+            }
 
             List<TelephoneBookEntry> Entries = new List<TelephoneBookEntry>();
             foreach (DataRow row in dt.Rows)
@@ -68,9 +80,15 @@ namespace Example.Workflow.Objects
         {
             DataTable dt = new DataTable();
             EstablishConnection();
-            SqlDataAdapter da = CreateDataAdapter("egTeleGetApproved");
-            da.Fill(dt);
-            ReleaseConnection();
+            try
+            {
+                SqlDataAdapter da = CreateDataAdapter("egTeleGetApproved");
+                da.Fill(dt);
+            }
+            finally
+            {
+                ReleaseConnection();
+            }
 
             List<TelephoneBookEntry> Entries = new List<TelephoneBookEntry>();
             foreach (DataRow row in dt.Rows)
@@ -88,10 +106,16 @@ namespace Example.Workflow.Objects
         {
             DataTable dt = new DataTable();
             EstablishConnection();
-            SqlDataAdapter da = CreateDataAdapter("egTeleGetByID");
-            da.SelectCommand.Parameters.Add(SQLUtility.ParameterIn("@id", SqlDbType.Int, 4, ID));
-            da.Fill(dt);
-            ReleaseConnection();
+            try
+            {
+                SqlDataAdapter da = CreateDataAdapter("egTeleGetByID");
+                da.SelectCommand.Parameters.Add(SQLUtility.ParameterIn("@id", SqlDbType.Int, 4, ID));
+                da.Fill(dt);
+            }
+            finally
+            {
+                ReleaseConnection();
+            }
 
             if (dt == null) return null;
             if (dt.Rows.Count < 1) return null;
@@ -109,15 +133,21 @@ namespace Example.Workflow.Objects
             EstablishConnection();
             SqlCommand com = CreateSqlCommand("egTeleSave");
             SqlParameter outPar = SQLUtility.ParameterInOut("@id", SqlDbType.Int, 4, e.PK_ID);
-            com.Parameters.Add(outPar);
-            com.Parameters.Add(SQLUtility.ParameterIn("@Name", SqlDbType.NVarChar, 500, e.Name));
-            com.Parameters.Add(SQLUtility.ParameterIn("@Tel", SqlDbType.NVarChar, 50, e.Tel));
-            com.Parameters.Add(SQLUtility.ParameterIn("@State", SqlDbType.Int, 4, e.State));
-            com.Parameters.Add(SQLUtility.ParameterIn("@Notes", SqlDbType.NText, 16, e.Notes));
-            com.Parameters.Add(SQLUtility.ParameterIn("@ApprovalHistory", SqlDbType.NText, 16, e.ApprovalHistory));
-            com.Parameters.Add(SQLUtility.ParameterIn("@FK_WorkflowDefinition", SqlDbType.Int, 4, e.FK_WorkflowDefinition));
-            com.ExecuteNonQuery();
-            ReleaseConnection();
+            try
+            {
+                com.Parameters.Add(outPar);
+                com.Parameters.Add(SQLUtility.ParameterIn("@Name", SqlDbType.NVarChar, 500, e.Name));
+                com.Parameters.Add(SQLUtility.ParameterIn("@Tel", SqlDbType.NVarChar, 50, e.Tel));
+                com.Parameters.Add(SQLUtility.ParameterIn("@State", SqlDbType.Int, 4, e.State));
+                com.Parameters.Add(SQLUtility.ParameterIn("@Notes", SqlDbType.NText, 16, e.Notes));
+                com.Parameters.Add(SQLUtility.ParameterIn("@ApprovalHistory", SqlDbType.NText, 16, e.ApprovalHistory));
+                com.Parameters.Add(SQLUtility.ParameterIn("@FK_WorkflowDefinition", SqlDbType.Int, 4, e.FK_WorkflowDefinition));
+                com.ExecuteNonQuery();
+            }
+            finally
+            {
+                ReleaseConnection();
+            }
             if (e.PK_ID == -1) e.PK_ID = (int)outPar.Value;
             return e.PK_ID;
         }
@@ -131,10 +161,16 @@ namespace Example.Workflow.Objects
         {
             if (PK_ID == -1) return false;
             EstablishConnection();
-            SqlCommand com = CreateSqlCommand("egTeleDelete");
-            com.Parameters.Add(SQLUtility.ParameterIn("@id", SqlDbType.Int, 4, PK_ID));
-            com.ExecuteNonQuery();
-            ReleaseConnection();
+            try
+            {
+                SqlCommand com = CreateSqlCommand("egTeleDelete");
+                com.Parameters.Add(SQLUtility.ParameterIn("@id", SqlDbType.Int, 4, PK_ID));
+                com.ExecuteNonQuery();
+            }
+            finally
+            {
+                ReleaseConnection();
+            }
             return true;
         }
     }
