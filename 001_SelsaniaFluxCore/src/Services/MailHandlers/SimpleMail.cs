@@ -9,25 +9,26 @@ namespace Selsania.Flux.Core.Services.MailHandlers
     {
         public void SendMail(StandardMailMessage mm)
         {
-            var message = new MailMessage();
-            message.From = new MailAddress(mm.From);
-            message.To.Add(mm.To);
-            if (mm.CC != "") message.CC.Add(mm.CC);
-            if (mm.BCC != "") message.Bcc.Add(mm.BCC);
-
-            message.Subject = mm.Subject;
-            message.Body = mm.Body;
-            message.IsBodyHtml = mm.BodyIsHtml;
-
-            var client = new SmtpClient(FluxConfig.MailServer);
-
-            if (FluxConfig.MailUsername != "")
+            using (var message = new MailMessage())
+            using (var client = new SmtpClient(FluxConfig.MailServer))
             {
-                var netcred = new NetworkCredential(FluxConfig.MailUsername, FluxConfig.MailPassword);
-                client.Credentials = netcred;
-            }
+                message.From = new MailAddress(mm.From);
+                message.To.Add(mm.To);
+                if (mm.CC != "") message.CC.Add(mm.CC);
+                if (mm.BCC != "") message.Bcc.Add(mm.BCC);
 
-            client.Send(message);
+                message.Subject = mm.Subject;
+                message.Body = mm.Body;
+                message.IsBodyHtml = mm.BodyIsHtml;
+
+                if (FluxConfig.MailUsername != "")
+                {
+                    var netcred = new NetworkCredential(FluxConfig.MailUsername, FluxConfig.MailPassword);
+                    client.Credentials = netcred;
+                }
+
+                client.Send(message);
+            }
         }
     }
 }

@@ -11,7 +11,7 @@ namespace Selsania.Flux.Core.Systems.Addins
 		public int PK_ID { get { return _PK_ID; } set { _PK_ID = value; } }
 
 		private string _dbGUID = "";
-		public Guid GUID { get { return new Guid(_dbGUID); } set { _dbGUID = value.ToString(); } }
+		public Guid GUID { get { return _dbGUID == "" ? Guid.Empty : new Guid(_dbGUID); } set { _dbGUID = value.ToString(); } }
 		public string dbGUID { get { return _dbGUID; } }
 
 		private string _AddinName = "";

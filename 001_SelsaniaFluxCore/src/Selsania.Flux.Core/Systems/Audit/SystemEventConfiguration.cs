@@ -32,9 +32,8 @@ namespace Selsania.Flux.Core.Systems.Audit
 				_LogCritical = reg.GetKey("LogCritical", true);
 				_LogError = reg.GetKey("LogError", true);
 
+				Loaded = true;
 			} catch {}
-
-			Loaded = true;
 		}
 
 		private static void Save()

@@ -62,11 +62,13 @@ namespace Selsania.Flux.Core.Services.Assistant
         {
 
             string result = "";
+            bool first = true;
 
             foreach (object o in list)
             {
 
-                if (result != "") result += seperator;
+                if (!first) result += seperator;
+                first = false;
 
                 result += o.ToString();
 

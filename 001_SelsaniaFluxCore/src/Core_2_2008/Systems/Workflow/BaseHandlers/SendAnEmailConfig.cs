@@ -37,14 +37,15 @@ namespace Selsania.Flux.Core.Systems.Workflow.BaseHandlers
 					HostedControl.SetWorkflow( HandlerID, DefinitionID, ProcessID );
 				}
 				else 
-					throw new Exception("Not IWorkflowConfigControl");
+					throw new Exception("Config control is not an IWorkflowConfigControl");
 			}
-			catch 
+			catch (Exception ex)
 			{
+				HostedControl = null;
 				Label ctrlNotice = new Label();
 				ctrlNotice.ForeColor = System.Drawing.Color.Red;
 				ctrlNotice.Font.Bold = true;
-				ctrlNotice.Text = "Config control is not an IWorkflowConfigControl";
+				ctrlNotice.Text = ex.Message;
 				controls.Add(ctrlNotice);
 			}
 			

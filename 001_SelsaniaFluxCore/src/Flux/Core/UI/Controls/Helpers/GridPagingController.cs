@@ -161,14 +161,14 @@ namespace Selsania.Flux.Core.UI.Controls.Helpers
             int RowCheckMod;
 
             // Check for StartRow out of bounds
-            // assumes StartRow = 1 for first row.
-            if (returnValue.StartRow < 1)
-            {
-                returnValue.StartRow = 1;
-            }
+            // assumes StartRow = 1 for first row, also when there are no records.
             if (returnValue.StartRow > returnValue.TotalRecords)
             {
                 returnValue.StartRow = returnValue.TotalRecords;
+            }
+            if (returnValue.StartRow < 1)
+            {
+                returnValue.StartRow = 1;
             }
 
             RowCheckMod = (returnValue.StartRow + returnValue.RowsPerPage - 1) % returnValue.RowsPerPage;
