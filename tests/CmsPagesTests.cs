@@ -157,19 +157,28 @@ namespace Selsania.Flux.Tests
 		{
 			string id = NewNode(), file = "f" + Guid.NewGuid().ToString("N") + ".txt";
 			PageResult form = _Host.Page("cms/EditForm.aspx", "ContentID=" + id, Admin);
-			string boundary = "----flux" + Guid.NewGuid().ToString("N");
-			NameValueCollection fields = HttpUtility.ParseQueryString(form.PostBack("Attachment$currentmode", "upload", "btnAttach", "Add to body"));
-			StringBuilder body = new StringBuilder();
-			foreach (string k in fields)
-				body.Append("--" + boundary + "\r\nContent-Disposition: form-data; name=\"" + k + "\"\r\n\r\n" + fields[k] + "\r\n");
-			body.Append("--" + boundary + "\r\nContent-Disposition: form-data; name=\"Attachment$fileupload\"; filename=\"" + file + "\"\r\nContent-Type: text/plain\r\n\r\nasset text\r\n--" + boundary + "--\r\n");
-			PageResult uploaded = _Host.Page("cms/EditForm.aspx", "ContentID=" + id, Admin, body.ToString(), "localhost", "multipart/form-data; boundary=" + boundary);
+			Func<string, PageResult> upload = name =>
+			{
+				string boundary = "----flux" + Guid.NewGuid().ToString("N");
+				NameValueCollection fields = HttpUtility.ParseQueryString(form.PostBack("Attachment$currentmode", "upload", "btnAttach", "Add to body"));
+				StringBuilder body = new StringBuilder();
+				foreach (string k in fields)
+					body.Append("--" + boundary + "\r\nContent-Disposition: form-data; name=\"" + k + "\"\r\n\r\n" + fields[k] + "\r\n");
+				body.Append("--" + boundary + "\r\nContent-Disposition: form-data; name=\"Attachment$fileupload\"; filename=\"" + name + "\"\r\nContent-Type: text/plain\r\n\r\nasset text\r\n--" + boundary + "--\r\n");
+				return _Host.Page("cms/EditForm.aspx", "ContentID=" + id, Admin, body.ToString(), "localhost", "multipart/form-data; boundary=" + boundary);
+			};
+			PageResult uploaded = upload(file);
 			PageResult none = _Host.Page("cms/EditForm.aspx", "ContentID=" + id, Admin, form.PostBack("btnAttach", "Add to body"));
+			string page = Path.ChangeExtension(file, ".Aspx");
+			PageResult refused = upload(page);
 			Delete(id);
 			Assert.Equal("asset text", File.ReadAllText(Path.Combine(_Host.AppPath, "assets", file)));
 			Assert.Contains("value=\"~/assets/" + file + "\"", uploaded.Body);
 			Assert.Contains("Old body\n/assets/" + file + "</textarea>", uploaded.Body);
 			Assert.Contains("Old body</textarea>", none.Body);
+			// a file the web server would run as a page is not stored, and nothing is added to the body
+			Assert.False(File.Exists(Path.Combine(_Host.AppPath, "assets", page)));
+			Assert.Contains("Old body</textarea>", refused.Body);
 		}
 
 		[Fact]

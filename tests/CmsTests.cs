@@ -184,12 +184,14 @@ namespace Selsania.Flux.Tests
 				try { New("page", root, "A"); dup = "saved"; }
 				catch (Exception) { dup = "threw"; }
 				bool renamed = cm.SetNodeName(b, "a");
-				cm.MoveParent(b, c);
+				string move;
+				try { cm.MoveParent(b, c); move = "moved"; }
+				catch (Exception) { move = "threw"; }
 				string after = Children(root) + "," + cm.AdxGetByID(c).NodePath.EndsWith("/b/") + "," + (New("page", root, "d").PK_ID > 0);
 				cm.Delete(root);
-				return dup + "|" + renamed + "|" + after;
+				return dup + "|" + renamed + "|" + move + "|" + after;
 			});
-			Assert.Equal("threw|False|a,b,True,True", result);
+			Assert.Equal("threw|False|threw|a,b,True,True", result);
 		}
 
 		[Fact]

@@ -45,6 +45,33 @@ namespace Selsania.Flux.Tests
 			Assert.Equal("x,y,Open,True,True|True,0", result);
 		}
 
+		/// <summary>A manager whose method saves a group, then a nested step of the same transaction asks for a rollback.</summary>
+		private class NestedRollbackGroups : AdministrationGroups
+		{
+			public void SaveThenRollBackInside(AdministrationGroup group)
+			{
+				EstablishConnection();
+				BeginTransaction();
+				Save(group);
+				BeginTransaction();
+				EndTransaction(EndTransactionMode.ROLLBACK);
+				EndTransaction(EndTransactionMode.COMMIT);
+				ReleaseConnection();
+			}
+		}
+
+		[Fact]
+		public void ARollbackAskedForInsideTheTransactionIsNotCommittedByTheOuterEnd()
+		{
+			string result = _Host.Run(() =>
+			{
+				AdministrationGroup g = new AdministrationGroup { GroupName = Guid.NewGuid().ToString("N") };
+				new NestedRollbackGroups().SaveThenRollBackInside(g);
+				return (g.PK_ID > 0) + "," + (new AdministrationGroups().GetGroupByID(g.PK_ID) == null);
+			});
+			Assert.Equal("True,True", result);
+		}
+
 		[Fact]
 		public void TextOver4000CharactersComesBackWhole()
 		{

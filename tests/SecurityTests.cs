@@ -38,7 +38,7 @@ namespace Selsania.Flux.Tests
 				AdministrationGroups groups = new AdministrationGroups();
 				AdministrationUser[] made = new[] { "c", "a", "b" }.Select(n => new AdministrationUser { EMailAddress = n + p + "@t.local", RealName = p + n }).ToArray();
 				foreach (AdministrationUser u in made) users.Save(u);
-				AdministrationGroup g1 = new AdministrationGroup { GroupName = p + "1" }, g2 = new AdministrationGroup { GroupName = p + "2" };
+				AdministrationGroup g1 = new AdministrationGroup { GroupName = p + "1" }, g2 = new AdministrationGroup { PK_ID = 0, GroupName = p + "2" };
 				groups.Save(g1);
 				groups.Save(g2);
 				Func<AdministrationUser[], string> mine = list => string.Concat(list.Where(u => u.RealName.StartsWith(p)).Select(u => u.RealName.Substring(p.Length)));
@@ -55,7 +55,7 @@ namespace Selsania.Flux.Tests
 				users.DeleteByID(made[1].PK_ID);
 				users.DeleteByID(made[2].PK_ID);
 				groups.DeleteByID(g1.PK_ID);
-				return (made.All(u => u.PK_ID > 0) && g1.PK_ID > 0) + "|" + sorted + "|" + signIn + "|" + grouped + "|" + deleted;
+				return (made.All(u => u.PK_ID > 0) && g1.PK_ID > 0 && g2.PK_ID > 0) + "|" + sorted + "|" + signIn + "|" + grouped + "|" + deleted;
 			});
 			Assert.Equal("True|cab,abc,cba|c,True|2,,ca|True,True,0", result);
 		}

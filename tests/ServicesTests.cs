@@ -45,11 +45,12 @@ namespace Selsania.Flux.Tests
 				s.Remember("open", true);
 				s.Remember("dir", DataSortDirection.DESCENDING);
 				s.Remember("text", "a b&c");
+				s.Remember("sep~\t", "x~y\tz");
 				StateRemember back = new StateRemember(s.ToString());
 				return back.Recall("page", -1) + "|" + back.Recall("open", false) + "|" + back.Recall("dir", (Enum)DataSortDirection.ASCENDING)
-					+ "|" + back.Recall("text", "") + "|" + back.Recall("text", 7) + "|" + back.Recall("gone", "default");
+					+ "|" + back.Recall("text", "") + "|" + back.Recall("text", 7) + "|" + back.Recall("gone", "default") + "|" + back.Recall("sep~\t", "lost");
 			});
-			Assert.Equal("3|True|DESCENDING|a b&c|7|default", result);
+			Assert.Equal("3|True|DESCENDING|a b&c|7|default|x~y\tz", result);
 		}
 
 		[Theory]

@@ -2,7 +2,10 @@ using System;
 using System.Linq;
 using System.Text.RegularExpressions;
 using System.Web;
+using System.Web.UI;
+using System.Web.UI.WebControls;
 using Selsania.Flux.Core.Systems.Security;
+using Selsania.Flux.Core.UI.Controls;
 using Selsania.Flux.Tests.Host;
 using Xunit;
 
@@ -96,6 +99,24 @@ namespace Selsania.Flux.Tests
 		}
 
 		[Fact]
+		public void APagerBoundWithoutRowsIsShownAgainWhenRowsCome()
+		{
+			bool shown = _Host.Run(() =>
+			{
+				Page page = new Page();
+				page.Controls.Add(new DataGrid { ID = "Grid" });
+				DataPager pager = new DataPager { LinkGrid = "Grid", StartRow = 1 };
+				page.Controls.Add(pager);
+				pager.DataSource = new int[0];
+				pager.DataBind();
+				pager.DataSource = new[] { 1, 2, 3 };
+				pager.DataBind();
+				return pager.Visible;
+			});
+			Assert.True(shown);
+		}
+
+		[Fact]
 		public void TheFirstTabIsActiveAtFirstAndTheChosenTabStaysActiveAfterAPostBack()
 		{
 			PageResult first = _Host.Page(Example, "", Admin);
@@ -104,6 +125,26 @@ namespace Selsania.Flux.Tests
 			PageResult back = Post(first, "ExampleTabshidden", "DatesTab");
 			Assert.Contains("<script language=\"javascript\">__Flux_SetActiveTab('DatesTabtab', 'ExampleTabshidden', 'DatesTab');</script>", back.Body);
 			Assert.Equal("DatesTab", Hidden(back.Body, "ExampleTabshidden"));
+		}
+
+		/// <summary>A tab block whose view state the test saves and loads, as a page does between two requests.</summary>
+		private class TabBlockState : TabBlock
+		{
+			public object Save() { return SaveViewState(); }
+			public void Load(object state) { LoadViewState(state); }
+			public void Track() { TrackViewState(); }
+		}
+
+		[Fact]
+		public void TabsRemovedAtRunTimeStayRemovedAfterAPostBack()
+		{
+			TabBlockState before = new TabBlockState(), after = new TabBlockState();
+			before.Tabs.Add(new Tab { Title = "Declared" });
+			after.Tabs.Add(new Tab { Title = "Declared" });
+			before.Track();
+			before.Tabs.Clear();
+			after.Load(before.Save());
+			Assert.Empty(after.Tabs);
 		}
 
 		[Fact]

@@ -226,6 +226,22 @@ namespace Selsania.Flux.Tests
 		}
 
 		[Fact]
+		public void AFailingRoutingMethodStopsTheProcessWithItsError()
+		{
+			string result = _Host.Run(() =>
+			{
+				int d = new Definitions().Save(new Definition { HandlerCodeID = "FailingRoute", DefName = "Test " + Guid.NewGuid() });
+				NewTasking(NewProcess(d, 1, WorkflowProcessType.PROCESS_NORMAL), "", "", "NoOne");
+				string error = "none";
+				try { new WorkflowEngine("FailingRoute").BeginProcessing(d, 1, "Entry"); }
+				catch (Exception ex) { error = ex.GetBaseException().Message; }
+				new Definitions().DeleteByID(d);
+				return error;
+			});
+			Assert.Equal("no one to route to", result);
+		}
+
+		[Fact]
 		public void BaseHandlerDefaultsFollowTheDefinitionsTasksAndSeededAccounts()
 		{
 			string result = _Host.Run(() =>
@@ -271,6 +287,15 @@ namespace Selsania.Flux.Tests
 				return (moved.FK_ProcessID == p2) + "," + moved.FK_ForOperatorID;
 			});
 			Assert.Equal("True,2", result);
+		}
+	}
+
+	/// <summary>A handler (registered by the tests' add-in file) whose routing method fails, as one whose source of users is gone would.</summary>
+	public class FailingRouteHandler : FluxBaseHandler
+	{
+		public int[] NoOne(WorkflowEngine Engine, UserCallbackType Type, int ProcessID, int DataID, string DataName)
+		{
+			throw new InvalidOperationException("no one to route to");
 		}
 	}
 }

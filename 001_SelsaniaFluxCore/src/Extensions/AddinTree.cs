@@ -14,21 +14,36 @@ namespace Selsania.Flux.Core.Extensions
 	public class AddinTree
 	{
 		private static AddinTree _AddinTreeObject = null;
+		private static readonly object _AddinTreeLock = new object();
 
 		public static AddinTree Tree
 		{
 			get
 			{
-				if (AddinTree._AddinTreeObject == null)
-					AddinTree.CreateAddinTree();
-					
-				return _AddinTreeObject;
+				// one thread builds the tree; the others wait for it to be loaded
+				lock (_AddinTreeLock)
+				{
+					if (AddinTree._AddinTreeObject == null)
+						AddinTree.CreateAddinTree();
+
+					return _AddinTreeObject;
+				}
 			}
 		}
 
 		public static void ReleaseTree()
 		{
-			AddinTree._AddinTreeObject = null;
+			AddinTree oldTree;
+			lock (_AddinTreeLock)
+			{
+				oldTree = AddinTree._AddinTreeObject;
+				AddinTree._AddinTreeObject = null;
+			}
+
+			// the released tree's watchers stop, the next tree creates its own
+			if (oldTree != null)
+				foreach (FileSystemWatcher watcher in new FileSystemWatcher[] { oldTree._AddinWatcherCore, oldTree._AddinWatcherCoreExtensions, oldTree._AddinWatcherExtensions, oldTree._AddinWatcherLocal })
+					if (watcher != null) watcher.Dispose();
 		}
 
 		private static void CreateAddinTree()
@@ -119,7 +134,7 @@ namespace Selsania.Flux.Core.Extensions
 		public AddinTreeNode CreatePath(AddinTreeNode localroot, string path)
 		{
 			if (path == null || path.Length == 0)
-				return this.root;
+				return localroot;
 
 			string[] pathparts = path.Split('/');
 			AddinTreeNode curnode = localroot;

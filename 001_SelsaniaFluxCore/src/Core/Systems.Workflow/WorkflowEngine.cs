@@ -528,7 +528,7 @@ namespace Selsania.Flux.Core.Systems.Workflow
 			}
 			catch
 			{
-				return null;
+				throw;	// the handler's routing error reaches the caller
 			}
 		}
 

@@ -120,6 +120,10 @@ namespace Selsania.Flux.Core.UI.Controls
             }
             set {
                 _tabs[index] = (Tab)value;
+                if (_isTrackingViewState) {
+                    ((IStateManager)value).TrackViewState();
+                    _saveAll = true;
+                }
             }
         }
  
@@ -268,8 +272,8 @@ namespace Selsania.Flux.Core.UI.Controls
                     list.Add(((IStateManager)tab).SaveViewState());
                 }
 
-                if (list.Count > 0)
-                    return list;
+                // an empty list too, so that removing every Tab is kept
+                return list;
             }
             else {
                 // Only save the state of the Tabs that are marked as

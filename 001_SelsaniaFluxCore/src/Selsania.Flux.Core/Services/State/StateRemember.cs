@@ -37,7 +37,10 @@ namespace Selsania.Flux.Core.Services.State
 		/// <param name="value">The value to remember</param>
 		public void Remember(string token, object value)
 		{
-			Items[token] = value.ToString();
+			if (value == null)
+				Items.Remove(token);
+			else
+				Items[token] = value.ToString();
 		}
 
 		/// <summary>
@@ -132,9 +135,10 @@ namespace Selsania.Flux.Core.Services.State
 			string s = "";
 			foreach (System.Collections.DictionaryEntry de in Items)
 			{
-				s += de.Key.ToString();
+				// each part is encoded, so that a '~' or a tab inside it is not taken for a separator
+				s += System.Web.HttpUtility.UrlEncode(de.Key.ToString());
 				s += "~";
-				s += de.Value.ToString();
+				s += System.Web.HttpUtility.UrlEncode(de.Value.ToString());
 				s += "\t";
 			}
             return System.Web.HttpContext.Current.Server.UrlEncode(s);
@@ -153,7 +157,7 @@ namespace Selsania.Flux.Core.Services.State
 			{
 				string[] keyvalues = s.Split('~');
 				if (keyvalues.Length != 2) continue;	// Malformed, Ignore
-				Items[keyvalues[0]] = keyvalues[1];
+				Items[System.Web.HttpUtility.UrlDecode(keyvalues[0])] = System.Web.HttpUtility.UrlDecode(keyvalues[1]);
 			}
 		}
 	}

@@ -17,14 +17,25 @@ namespace Selsania.Flux.Core.Systems.CMS.TemplateGallery
         {
             get
             {
-                if (_typesObject == null) CreateObject();
-                return _typesObject;
+                // one thread loads the types; the others wait for them to be loaded
+                lock (_typesLock)
+                {
+                    if (_typesObject == null) CreateObject();
+                    return _typesObject;
+                }
             }
         }
 
         public static void ReleaseObject()
         {
-            _typesObject = null;
+            ContentTypes oldTypes;
+            lock (_typesLock)
+            {
+                oldTypes = _typesObject;
+                _typesObject = null;
+            }
+            // the released object's watcher stops, the next one creates its own
+            if (oldTypes != null && oldTypes._TemplateWatcher != null) oldTypes._TemplateWatcher.Dispose();
         }
 
         private static void CreateObject()
@@ -44,6 +55,7 @@ namespace Selsania.Flux.Core.Systems.CMS.TemplateGallery
         protected List<ContentType> _ContentTypes = new List<ContentType>();
         private FileSystemWatcher _TemplateWatcher = null;
         private static ContentTypes _typesObject = null;
+        private static readonly object _typesLock = new object();
 
         private ContentTypes()
         {

@@ -370,12 +370,19 @@ namespace Selsania.Flux.Core.UI.Controls
 		public void RaisePostDataChangedEvent() {
 		}
 		
+		/// <summary>
+		/// Files the web server runs as code (pages, handlers, services, configuration): not stored in the assets
+		/// </summary>
+		private static readonly string[] ServerCodeExtensions = { ".aspx", ".ascx", ".asmx", ".ashx", ".asax", ".axd", ".master", ".config", ".svc", ".rem", ".soap" };
+
 		protected string DoUpload(HttpPostedFile ufile) 
 		{
 			PathCheckService pcs = new PathCheckService();
 			pcs.PathExists( UploadLocation, true);
 			
 			string theFileName 		= Path.GetFileName(ufile.FileName);
+			if (Array.IndexOf(ServerCodeExtensions, Path.GetExtension(theFileName).ToLowerInvariant()) >= 0)
+				return "";
 			string currentLocation	= UploadLocation;
 			if (currentLocation.EndsWith("/") == false) 
 				currentLocation += "/";

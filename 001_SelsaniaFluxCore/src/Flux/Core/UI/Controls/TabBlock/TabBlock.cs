@@ -155,7 +155,7 @@ namespace Selsania.Flux.Core.UI.Controls
 			object tabsState = null;
 			object[] allStates;
 
-			if ((_tabs != null) && (_tabs.Count > 0))
+			if (_tabs != null)
 			{
 				tabsState = ((IStateManager)_tabs).SaveViewState();
 			}

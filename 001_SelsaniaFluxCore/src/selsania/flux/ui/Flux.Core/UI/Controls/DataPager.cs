@@ -229,6 +229,8 @@ namespace Selsania.Flux.Core.UI.Controls
 
                 gpc = GridPagingController.GetPagingController(StartRow, RowsPerPage, data.Count);
 
+                Visible = true;
+
 
                 EnsureChildControls();
 
@@ -428,16 +430,18 @@ namespace Selsania.Flux.Core.UI.Controls
 
                 StartRow = ((TargetPage - 1) * gpc.RowsPerPage) + 1;
 
-                if (OnRepage != null)
-                        OnRepage();
-
             }
             catch
             {
 
                 _edJumpPage.Text = "ERR";
+                return;
 
             }
+
+            // outside the try: a subscriber's error is not bad input
+            if (OnRepage != null)
+                    OnRepage();
 
         }
 
@@ -460,19 +464,21 @@ namespace Selsania.Flux.Core.UI.Controls
 
                 RowsPerPage = s;
 
-                if (OnRPPChanged != null)
-                    OnRPPChanged(s);
-
-                if (OnRepage != null)
-                    OnRepage();
-
             }
             catch
             {
 
                 _edRPP.Text = "ERR";
+                return;
 
             }
+
+            // outside the try: a subscriber's error is not bad input
+            if (OnRPPChanged != null)
+                OnRPPChanged(RowsPerPage);
+
+            if (OnRepage != null)
+                OnRepage();
 
         }
 
