@@ -15,11 +15,11 @@ namespace Selsania.Flux.Core.Data
 
 			// read file 
 			System.IO.StreamReader sr = new System.IO.StreamReader(SQLFilename);
-			string SQl = sr.ReadToEnd();
+			string sql = sr.ReadToEnd();
 			sr.Close();
 
 			// now execute 
-			ExecuteQueryScriptSQL(SQl, commandIdentifier, c, t);
+			ExecuteQueryScriptSQL(sql, commandIdentifier, c, t);
 
 		}
 

@@ -51,14 +51,14 @@ namespace Selsania.Flux.Core.Extensions
 
 		public Selsania.Flux.Core.Extensions.Codons.ICodon CreateCodon(XmlNode tagnode)
 		{
-			ICodon obj = null;
+			ICodon codon = null;
 
 			CodonBuilder builder = codonHashtable[tagnode.Name] as CodonBuilder;
 			if (builder != null)
 			{
 				//create a Codon object.
-				obj = builder.BuildCodon();
-				if (obj != null) return obj;
+				codon = builder.BuildCodon();
+				if (codon != null) return codon;
 
 				throw new Exception("Tag " + tagnode.Name + " has an associated codon, but BuildCodon() failed on it");
 			}

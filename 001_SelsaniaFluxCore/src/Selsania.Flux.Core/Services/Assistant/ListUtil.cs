@@ -9,16 +9,14 @@ namespace Selsania.Flux.Core.Services.Assistant
 
         public static int[] GetCSVInts(string CSVOfInts)
         {
-            string[] csv_sa = GetCSVStrings(CSVOfInts);
+            string[] items = GetCSVStrings(CSVOfInts);
             List<int> ints = new List<int>();
-            int i;
 
-            foreach (string item in csv_sa)
+            foreach (string item in items)
             {
                 try
                 {
-                    i = int.Parse(item);
-                    ints.Add(i);
+                    ints.Add(int.Parse(item));
                 }
                 catch { }
             }
@@ -26,10 +24,9 @@ namespace Selsania.Flux.Core.Services.Assistant
             return ints.ToArray();
         }
 
-        public static string[] GetCSVStrings(string CSVOfInts)
+        public static string[] GetCSVStrings(string CSVOfStrings)
         {
-            string[] csv_sa = CSVOfInts.Split(new char[] { ',' });
-            return csv_sa;
+            return CSVOfStrings.Split(new char[] { ',' });
         }
 
 

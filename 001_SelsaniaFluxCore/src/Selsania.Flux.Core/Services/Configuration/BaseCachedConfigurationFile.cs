@@ -56,8 +56,8 @@ namespace Selsania.Flux.Core.Services.Configuration
 			if (Context != null)
 			{
 				// See if we need to use a cached version
-				object obj = Context.Cache[CacheKey];
-				if (obj == null)
+				object cachedProperties = Context.Cache[CacheKey];
+				if (cachedProperties == null)
 				{
 					base.LoadPropertyFile();
 					
@@ -69,7 +69,7 @@ namespace Selsania.Flux.Core.Services.Configuration
 				else
 				{
 					// Load the properties from the cache
-					Properties = (System.Collections.Hashtable)obj;
+					Properties = (System.Collections.Hashtable)cachedProperties;
 				}
 			}
 			else

@@ -45,8 +45,8 @@ namespace Selsania.Flux.Core.Services.Configuration
         {
             get
             {
-                string tmp = Key("Authentication");
-                if (tmp == "WINDOWS") return Systems.Security.FluxAuthenticationMode.WINDOWS;
+                string mode = Key("Authentication");
+                if (mode == "WINDOWS") return Systems.Security.FluxAuthenticationMode.WINDOWS;
                 return Systems.Security.FluxAuthenticationMode.FORMS;
             }
         }

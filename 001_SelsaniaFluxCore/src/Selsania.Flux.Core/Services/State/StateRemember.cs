@@ -65,10 +65,10 @@ namespace Selsania.Flux.Core.Services.State
 		/// <returns></returns>
 		public int Recall(string token, int defaultValue)
 		{
-			string o = Recall(token, (string)null);
-			if (o == null) return defaultValue;
+			string stored = Recall(token, (string)null);
+			if (stored == null) return defaultValue;
 
-			try { return System.Int32.Parse(o); }
+			try { return System.Int32.Parse(stored); }
 			catch { return defaultValue; }
 		}
 
@@ -81,10 +81,10 @@ namespace Selsania.Flux.Core.Services.State
 		/// <returns></returns>
 		public bool Recall(string token, bool defaultValue)
 		{
-			string o = Recall(token, (string)null);
-			if (o == null) return defaultValue;
+			string stored = Recall(token, (string)null);
+			if (stored == null) return defaultValue;
 
-			try { return bool.Parse(o); }
+			try { return bool.Parse(stored); }
 			catch { return defaultValue; }
 		}
 
@@ -97,10 +97,10 @@ namespace Selsania.Flux.Core.Services.State
 		/// <returns></returns>
 		public DateTime Recall(string token, DateTime defaultValue)
 		{
-			string o = Recall(token, (string)null);
-			if (o == null) return defaultValue;
+			string stored = Recall(token, (string)null);
+			if (stored == null) return defaultValue;
 
-			try { return DateTime.Parse(o); }
+			try { return DateTime.Parse(stored); }
                 catch { return defaultValue; }
             }
 
@@ -113,12 +113,12 @@ namespace Selsania.Flux.Core.Services.State
             /// <returns></returns>
             public Enum Recall(string token, Enum defaultValue)
             {
-                string o = Recall(token, (string)null);
-                if (o == null) return defaultValue;
+                string stored = Recall(token, (string)null);
+                if (stored == null) return defaultValue;
 
                 try
                 {
-                    return (Enum)Enum.Parse(defaultValue.GetType(), o, true);
+                    return (Enum)Enum.Parse(defaultValue.GetType(), stored, true);
                 }
                 catch
                 {

@@ -25,9 +25,9 @@ namespace Selsania.Flux.Core.Services.XML
 
 			this.Clear();
 
-			foreach(XmlNode n2 in doc.DocumentElement.ChildNodes)
+			foreach(XmlNode node in doc.DocumentElement.ChildNodes)
 			{
-				Add(n2.Name, n2.InnerText); 
+				Add(node.Name, node.InnerText); 
 			}
 		}
 

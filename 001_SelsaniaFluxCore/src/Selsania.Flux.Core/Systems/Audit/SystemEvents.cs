@@ -186,8 +186,8 @@ namespace Selsania.Flux.Core.Systems.Audit
 
         public SystemEvent[] SearchEvents(string searchText, int UserID, SearchEventType type, EventSeverity minSeverity, string EventClass, string AppClass, DateTime start, DateTime end)
         {
-            string txt = "%" + searchText + "%";
-            DateTime endt = new DateTime(end.Year, end.Month, end.Day, 23, 59, 59);
+            string searchPattern = "%" + searchText + "%";
+            DateTime endOfDay = new DateTime(end.Year, end.Month, end.Day, 23, 59, 59);
             //Create the results
             List<SystemEvent> Results = new List<SystemEvent>();
             //Create an execute a command
@@ -196,14 +196,14 @@ namespace Selsania.Flux.Core.Systems.Audit
             try
             {
                 SqlDataAdapter ad = CreateDataAdapter("coreAuditSearchEvents");
-                ad.SelectCommand.Parameters.Add(SQLUtility.ParameterIn("@searchText", SqlDbType.NVarChar, 1024, txt));
+                ad.SelectCommand.Parameters.Add(SQLUtility.ParameterIn("@searchText", SqlDbType.NVarChar, 1024, searchPattern));
                 ad.SelectCommand.Parameters.Add(SQLUtility.ParameterIn("@severity", SqlDbType.Int, 4, minSeverity));
                 ad.SelectCommand.Parameters.Add(SQLUtility.ParameterIn("@uid", SqlDbType.Int, 4, UserID));
                 ad.SelectCommand.Parameters.Add(SQLUtility.ParameterIn("@typeid", SqlDbType.Int, 4, type));
                 ad.SelectCommand.Parameters.Add(SQLUtility.ParameterIn("@class", SqlDbType.NVarChar, 50, EventClass));
                 ad.SelectCommand.Parameters.Add(SQLUtility.ParameterIn("@app", SqlDbType.NVarChar, 200, AppClass));
                 ad.SelectCommand.Parameters.Add(SQLUtility.ParameterIn("@start", SqlDbType.DateTime, 8, start));
-                ad.SelectCommand.Parameters.Add(SQLUtility.ParameterIn("@end", SqlDbType.DateTime, 8, endt));
+                ad.SelectCommand.Parameters.Add(SQLUtility.ParameterIn("@end", SqlDbType.DateTime, 8, endOfDay));
                 ad.Fill(dtbl);
             }
             finally

@@ -267,16 +267,16 @@ namespace Selsania.Flux.Core.Systems.CMS
             if (splitpath.Length < 1)
                 return null;
 
-            int cpid = ParentID;
+            int currentParentID = ParentID;
             ContentObject co=null;
             foreach (string s in splitpath)
             {
                 if (s == "")
                     continue;
-                co = AdxGetByParentAndName(cpid, s);
+                co = AdxGetByParentAndName(currentParentID, s);
                 if (co == null)
                     return null;
-                cpid = co.PK_ID;
+                currentParentID = co.PK_ID;
             }
 
 
@@ -532,8 +532,8 @@ namespace Selsania.Flux.Core.Systems.CMS
                     parentpath = parent.NodePath + parent.NodeName;
                 parentpath += "/";
 
-                ContentObject[] chren = AdxGetByParentID(ContentID, ContentObjectSortOrder.RANK, DataSortDirection.ASCENDING);
-                foreach (ContentObject co in chren)
+                ContentObject[] children = AdxGetByParentID(ContentID, ContentObjectSortOrder.RANK, DataSortDirection.ASCENDING);
+                foreach (ContentObject co in children)
                 {
                     SqlCommand cmd = CreateSqlCommand("coreCmsUpdatePath");
                     cmd.Parameters.Add(SQLUtility.ParameterIn("@cid", SqlDbType.Int, 4, co.PK_ID));
@@ -677,8 +677,8 @@ namespace Selsania.Flux.Core.Systems.CMS
                 ContentObject obj = AdxGetByID(ContentID);
                 if (obj != null)
                 {
-                    ContentObject[] chren = AdxGetByParentID(obj.PK_ID, ContentObjectSortOrder.RANK, DataSortDirection.ASCENDING);
-                    foreach (ContentObject co in chren)
+                    ContentObject[] children = AdxGetByParentID(obj.PK_ID, ContentObjectSortOrder.RANK, DataSortDirection.ASCENDING);
+                    foreach (ContentObject co in children)
                     {
                         bool good = Delete(co.PK_ID);
                         if (!good)

@@ -31,14 +31,14 @@ namespace Selsania.Flux.Core.Systems.Workflow
 			if (MyHandler == null)
 				throw new System.NullReferenceException("Construction of Workflow Engine failed - HandlerID (" + HandlerCodeID + ") couldn't be found");
 			
-			CreateIWorkflow();
+			CreateHandler();
 
 		}
 		#endregion
 
 		#region "member methods"
 
-		private void CreateIWorkflow()
+		private void CreateHandler()
 		{
 			HandlerType		= System.Type.GetType(MyHandler.Class, true, true);
 			Handler			= (IWorkflowHandler)HandlerType.GetConstructor(Type.EmptyTypes).Invoke(null);
@@ -278,13 +278,13 @@ namespace Selsania.Flux.Core.Systems.Workflow
 			if (WFI.ConfigClass == "") return null;
 			System.Type CFG = System.Type.GetType(WFI.ConfigClass);
 			if (CFG == null) return null;
-			object O = CFG.GetConstructor(System.Type.EmptyTypes).Invoke(null);
-			if (O == null) return null;
-			if ((O is IWorkflowHandlerMethodConfig) != true)
+			object ConfigObject = CFG.GetConstructor(System.Type.EmptyTypes).Invoke(null);
+			if (ConfigObject == null) return null;
+			if ((ConfigObject is IWorkflowHandlerMethodConfig) != true)
 			{
 				return null;
 			}
-			return (IWorkflowHandlerMethodConfig)O;
+			return (IWorkflowHandlerMethodConfig)ConfigObject;
 
 		}
 
@@ -521,10 +521,10 @@ namespace Selsania.Flux.Core.Systems.Workflow
 				if (Met == null) return null;
 
 				object[] Prm = new object[]{this, RequestType, ProcessID, DataID, DataName};
-				object O		= Met.Invoke(Handler, Prm);
-				if (O == null) return null;
-				if ((O is int[]) != true) return null;
-				return (int[])O;
+				object Result		= Met.Invoke(Handler, Prm);
+				if (Result == null) return null;
+				if ((Result is int[]) != true) return null;
+				return (int[])Result;
 			}
 			catch
 			{
@@ -550,10 +550,10 @@ namespace Selsania.Flux.Core.Systems.Workflow
 				if (Met == null) return "";
 
 				object[] Prm	= new object[]{this, TaskID, ExitPathID};
-				object O		= Met.Invoke(Handler, Prm);
-				if (O == null) return "";
-				if ((O is string) != true) return "";
-				return (string)O;
+				object Result		= Met.Invoke(Handler, Prm);
+				if (Result == null) return "";
+				if ((Result is string) != true) return "";
+				return (string)Result;
 			}
 			catch
 			{

@@ -402,9 +402,9 @@ namespace Selsania.Flux.Core.UI.Controls
 				string fileName		= Path.GetFileNameWithoutExtension(ufile.FileName);
 				string ext			= Path.GetExtension(ufile.FileName);
 				
-				for (int fsfx = 1; true; fsfx ++) 
+				for (int suffix = 1; true; suffix ++) 
 				{
-					resultantPath		= string.Format("{0}{1}({2}){3}", currentLocation, fileName, fsfx, ext);
+					resultantPath		= string.Format("{0}{1}({2}){3}", currentLocation, fileName, suffix, ext);
 					destinationFile		= Page.Server.MapPath(resultantPath);
 					if (File.Exists(destinationFile) == false)
 						break;

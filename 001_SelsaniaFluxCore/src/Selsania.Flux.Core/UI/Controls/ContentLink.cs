@@ -161,10 +161,10 @@ namespace Selsania.Flux.Core.UI.Controls
             {
                 HtmlTableCell r1c3 = new HtmlTableCell();
                 r1.Controls.Add(r1c3);
-                ImageButton rcicbutton = new ImageButton();
-                rcicbutton.ImageUrl = ClientHelper.GetFluxClientFile(@"ContentLink/img/remove.gif");
-                rcicbutton.OnClientClick = string.Format("return CL_Clear('{0}');", this.ClientID);
-                r1c3.Controls.Add(rcicbutton);
+                ImageButton r1c3button = new ImageButton();
+                r1c3button.ImageUrl = ClientHelper.GetFluxClientFile(@"ContentLink/img/remove.gif");
+                r1c3button.OnClientClick = string.Format("return CL_Clear('{0}');", this.ClientID);
+                r1c3.Controls.Add(r1c3button);
             }
 
             //Hidden ID

@@ -456,13 +456,13 @@ namespace Selsania.Flux.Core.UI.Controls
             try
             {
 
-                int s = Convert.ToInt32(_edRPP.Text);
-                if (s < 1) throw new Exception("Invalid");
+                int newRowsPerPage = Convert.ToInt32(_edRPP.Text);
+                if (newRowsPerPage < 1) throw new Exception("Invalid");
 
                 _edRPP.Text = "";
 
 
-                RowsPerPage = s;
+                RowsPerPage = newRowsPerPage;
 
             }
             catch

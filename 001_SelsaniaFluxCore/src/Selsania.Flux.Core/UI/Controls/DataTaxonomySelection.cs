@@ -154,22 +154,22 @@ namespace Selsania.Flux.Core.UI.Controls
             {
                 // Add the root node and all of its ancestors.
                 var dtm = new DataTaxonomyTree();
-                var mtp = dtm.GetByID(RootTaxonomyNodeID);
-                while (mtp != null)
+                var node = dtm.GetByID(RootTaxonomyNodeID);
+                while (node != null)
                 {
-                    Save.DataTaxonomyCategories.Add(mtp.PK_ID);
-                    mtp = mtp.Parent;
+                    Save.DataTaxonomyCategories.Add(node.PK_ID);
+                    node = node.Parent;
                 }
             }
 
             foreach (TreeNode cd in CheckedNodes)
             {
                 Save.DataTaxonomyCategories.Add(int.Parse(cd.Value));
-                TreeNode mtp = cd.Parent;
-                while (mtp != null)
+                TreeNode ancestor = cd.Parent;
+                while (ancestor != null)
                 {
-                    Save.DataTaxonomyCategories.Add(int.Parse(mtp.Value));
-                    mtp = mtp.Parent;
+                    Save.DataTaxonomyCategories.Add(int.Parse(ancestor.Value));
+                    ancestor = ancestor.Parent;
                 }
             }
         }

@@ -363,15 +363,15 @@ namespace Selsania.Flux.Core.UI.Controls
         /// <returns></returns>
         protected ContentExpiryMode GetSelectedExpiry()
         {
-            ContentExpiryMode exitaction = ContentExpiryMode.NOTHING;
-            if (!_hasexpiry.Checked) return exitaction;
+            ContentExpiryMode expiryMode = ContentExpiryMode.NOTHING;
+            if (!_hasexpiry.Checked) return expiryMode;
             try
             {
-                int expiryVal = int.Parse(_expiryAction.SelectedValue);
-                exitaction = (ContentExpiryMode)expiryVal;
+                expiryMode = (ContentExpiryMode)int.Parse(_expiryAction.SelectedValue);
+
             }
-            catch { exitaction = ContentExpiryMode.NOTHING; }
-            return exitaction;
+            catch { expiryMode = ContentExpiryMode.NOTHING; }
+            return expiryMode;
         }
 
         /// <summary>

@@ -97,28 +97,28 @@ namespace Selsania.Flux.Core.UI.Controls
                 return;
 
             //Get our arguments!
-            int TaskID = -1;
-            int ExitPathID = -1;
+            int taskID = -1;
+            int exitPathID = -1;
             try
             {
-                TaskID = int.Parse(arrArgs[0]);
-                ExitPathID = int.Parse(arrArgs[1]);
+                taskID = int.Parse(arrArgs[0]);
+                exitPathID = int.Parse(arrArgs[1]);
             }
             catch { return; }
 
             //get the task and path
-            Task task = new Tasks().GetTasksByID(TaskID);
-            TaskExitPath exitPath = new TaskExitPaths().GetTaskExitPathByID(ExitPathID);
+            Task task = new Tasks().GetTasksByID(taskID);
+            TaskExitPath exitPath = new TaskExitPaths().GetTaskExitPathByID(exitPathID);
             
             if (task == null || exitPath == null)
                 return;
 
             //Get the WorkflowEngine for this type.
-            WorkflowEngine fe = new WorkflowEngine(task.HandlerCodeID);
-            if (fe == null)
+            WorkflowEngine engine = new WorkflowEngine(task.HandlerCodeID);
+            if (engine == null)
                 return;
 
-            fe.ProcessExitAction(TaskID, ExitPathID);
+            engine.ProcessExitAction(taskID, exitPathID);
             
             //Refresh the current page so that it pres up any assignments (may be none for these tasks)
             this.Page.Response.Redirect("~/admin/menu/taskpad.aspx", true);

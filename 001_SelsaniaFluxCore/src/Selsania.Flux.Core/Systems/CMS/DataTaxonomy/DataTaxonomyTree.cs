@@ -85,16 +85,16 @@ namespace Selsania.Flux.Core.Systems.CMS.DataTaxonomy
         /// </summary>
         public DataTaxonomyNode GetPath(string Path)
         {
-            int cpid = -1;
+            int parentID = -1;
             DataTaxonomyNode node = null;
             foreach (string s in Path.Split('/'))
             {
                 if (s == "")
                     continue;
-                node = GetByParentAndName(cpid, s);
+                node = GetByParentAndName(parentID, s);
                 if (node == null)
                     return null;
-                cpid = node.PK_ID;
+                parentID = node.PK_ID;
             }
             return node;
         }

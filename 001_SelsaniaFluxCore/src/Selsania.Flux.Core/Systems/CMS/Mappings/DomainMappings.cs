@@ -33,7 +33,7 @@ namespace Selsania.Flux.Core.Systems.CMS.Mappings
         /// <returns></returns>
         public DomainMapping[] GetAll()
         {
-            List<DomainMapping> _rv = new List<DomainMapping>();
+            List<DomainMapping> mappings = new List<DomainMapping>();
             DataTable dtble = new DataTable();
             this.EstablishConnection();
             try
@@ -47,9 +47,9 @@ namespace Selsania.Flux.Core.Systems.CMS.Mappings
             }
             foreach (DataRow drow in dtble.Rows)
             {
-                _rv.Add(new DomainMapping(drow));
+                mappings.Add(new DomainMapping(drow));
             }
-            return _rv.ToArray();
+            return mappings.ToArray();
         }
 
         /// <summary>

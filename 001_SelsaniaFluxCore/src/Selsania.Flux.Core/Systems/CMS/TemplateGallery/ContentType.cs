@@ -78,7 +78,7 @@ namespace Selsania.Flux.Core.Systems.CMS.TemplateGallery {
         /// Default fields to populate when this type was added.
         /// </summary>
         public ContentObjectData Fields {
-            get { return cod; }
+            get { return _Fields; }
         }
         #endregion
 
@@ -92,7 +92,7 @@ namespace Selsania.Flux.Core.Systems.CMS.TemplateGallery {
         private string _WFViewForm = "";
         private bool _AddRoot = false;
         private List<ContentTypeRelationshipInfo> _RelationCommands = new List<ContentTypeRelationshipInfo>();
-        private ContentObjectData cod = new ContentObjectData();
+        private ContentObjectData _Fields = new ContentObjectData();
 
         protected List<string> _CanContain = new List<string>();
 
@@ -131,7 +131,7 @@ namespace Selsania.Flux.Core.Systems.CMS.TemplateGallery {
 
             foreach (XmlNode t in utility.GetSafeChildren(doc, "/NodeType/StaticData")) {
                 n = (XmlNode)t;
-                cod.Add(n.Name, n.InnerText);
+                _Fields.Add(n.Name, n.InnerText);
             }
         }
 

@@ -39,8 +39,8 @@ namespace Selsania.Flux.Core.Systems.Workflow.Bases {
 			}
 			if (dt == null) return 1;
 			if (dt.Rows.Count < 1) return 1;
-			int rr = SQLUtility.DBNull(dt.Rows[0]["LastRank"], 0);
-			return rr + 1;
+			int lastRank = SQLUtility.DBNull(dt.Rows[0]["LastRank"], 0);
+			return lastRank + 1;
 		}
 
 		public int Save(ExitAction a) {

@@ -46,12 +46,12 @@ namespace Selsania.Flux.Core.Systems.Workflow.Bases
             }
 
             // Manufacture the object
-            System.Collections.Generic.List<ProcessStart> ress = new System.Collections.Generic.List<ProcessStart>();
+            System.Collections.Generic.List<ProcessStart> starts = new System.Collections.Generic.List<ProcessStart>();
             foreach (DataRow r in result.Rows)
             {
-                ress.Add(new ProcessStart(r));
+                starts.Add(new ProcessStart(r));
             }
-            return ress.ToArray();
+            return starts.ToArray();
         }
 
         public ProcessStart GetProcessStartByID(int ID)
@@ -118,8 +118,8 @@ namespace Selsania.Flux.Core.Systems.Workflow.Bases
             // Manufacture the object
             if (result == null) return 1;
             if (result.Rows.Count < 1) return 1;
-            int rr = SQLUtility.DBNull(result.Rows[0]["LastRank"], 0);
-            return rr +1;
+            int lastRank = SQLUtility.DBNull(result.Rows[0]["LastRank"], 0);
+            return lastRank +1;
         }
 
         public void ShuffleUp (int ProcessStartID)

@@ -35,8 +35,8 @@ namespace Selsania.Flux.Core.Systems.Workflow.Bases
             get
             {
                 if (uiTaskMethod == "") return "(none)";
-                string processid = this.ParentTasking.ParentProcess.ParentDefinition.ParentHandler.ID;
-                WorkflowEngine engine = new WorkflowEngine(processid);
+                string handlerid = this.ParentTasking.ParentProcess.ParentDefinition.ParentHandler.ID;
+                WorkflowEngine engine = new WorkflowEngine(handlerid);
                 WorkflowUIMethodInfo info = engine.GetWorkflowUIMethodInfo(uiTaskMethod);
                 return info.FriendlyName;
             }
@@ -50,8 +50,8 @@ namespace Selsania.Flux.Core.Systems.Workflow.Bases
             get
             {
                 if (CSV_AllowedGroups == "") return  "Everyone";
-                string processid = this.ParentTasking.ParentProcess.ParentDefinition.ParentHandler.ID;
-                WorkflowEngine engine = new WorkflowEngine(processid);
+                string handlerid = this.ParentTasking.ParentProcess.ParentDefinition.ParentHandler.ID;
+                WorkflowEngine engine = new WorkflowEngine(handlerid);
                 string result = "";
                 foreach (string strgrp in CSV_AllowedGroups.Split(','))
                 {

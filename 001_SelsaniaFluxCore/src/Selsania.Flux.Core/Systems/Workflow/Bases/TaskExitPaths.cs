@@ -30,11 +30,11 @@ namespace Selsania.Flux.Core.Systems.Workflow.Bases {
 			} finally {
 				ReleaseConnection();
 			}
-			List<TaskExitPath> defs = new List<TaskExitPath>();
+			List<TaskExitPath> paths = new List<TaskExitPath>();
 			foreach (DataRow r in dt.Rows) {
-				defs.Add(new TaskExitPath(r));
+				paths.Add(new TaskExitPath(r));
 			}
-			return defs.ToArray();
+			return paths.ToArray();
 		}
 
 		public TaskExitPath GetTaskExitPathByID(int ID) {

@@ -128,15 +128,15 @@ namespace Selsania.Flux.Core.Systems.Workflow.Bases
 			if (this.CSV_GroupID == "")
 				return;
 
-			String[] operatorids = this.CSV_GroupID.Split(new char[] { ',' });
+			String[] groupids = this.CSV_GroupID.Split(new char[] { ',' });
 
-			foreach (String operatorid in operatorids)
+			foreach (String groupid in groupids)
 			{
 				Int32 id = -1;
 
 				try
 				{
-					id = Int32.Parse(operatorid);
+					id = Int32.Parse(groupid);
 				}
 				catch
 				{

@@ -157,8 +157,8 @@ namespace Selsania.Flux.Core.Systems.Workflow.Bases
 			if (dt == null) return false;
 			if (dt.Rows.Count < 1) return false;
 
-			int tc = SQLUtility.DBNull(dt.Rows[0]["TaskCount"], 0);
-			if (tc > 0) return true;
+			int taskCount = SQLUtility.DBNull(dt.Rows[0]["TaskCount"], 0);
+			if (taskCount > 0) return true;
 			return false;
 		}
 
