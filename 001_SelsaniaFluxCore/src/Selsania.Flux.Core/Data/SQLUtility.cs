@@ -46,8 +46,7 @@ namespace Selsania.Flux.Core.Data
 			if(field == System.DBNull.Value) return def; 
 			if(field is Int16) 
 			{
-				short i16 = (short)field;
-				return Convert.ToInt32(i16);
+				return Convert.ToInt32((short)field);
 			}
 			return (int)field;
 		}

@@ -56,8 +56,7 @@ namespace Selsania.Flux.Core.Codons.Asset
 			pathToUse = pathToUse.Replace("{PATH}", aac.Path);
 			pathToUse = pathToUse.Replace("{FILE}", aac.Path + "/" + aac.Filename);
 			pathToUse = pathToUse.Replace("{FILEURL}", aac.Page.ResolveUrl(aac.Path + "/" + aac.Filename));
-			Systems.Asset.AssetActionButton aab = new global::Selsania.Flux.Core.Systems.Asset.AssetActionButton(text, pathToUse, preaction, target);
-			return aab;
+			return new global::Selsania.Flux.Core.Systems.Asset.AssetActionButton(text, pathToUse, preaction, target);
 		}
 
 		private bool ExtensionCheck(string ex)

@@ -11,8 +11,7 @@ namespace Selsania.Flux.Core.Codons.SimpleCodons
 		public override object BuildItem(Object owner, ArrayList subItems)
 		{
 			Type type = Type.GetType(Class);
-			Object o = type.GetConstructor(new Type[] {}).Invoke(new Object[] { });
-			return o;
+			return type.GetConstructor(new Type[] {}).Invoke(new Object[] { });
 		}
 	}
 }

@@ -16,9 +16,7 @@ namespace Selsania.Flux.Core.Codons.SimpleCodons
 
 		public override object BuildItem(object owner, ArrayList subItems)
 		{
-            string s = value;
-
-            return s;
+            return value;
 		}
 
 	}

@@ -20,8 +20,7 @@ namespace Selsania.Flux.Core.Codons.Taskpad
 		public override object BuildItem(object owner, System.Collections.ArrayList subItems)
 		{
 			if (!CheckUser()) return null;
-			global::Selsania.Flux.Core.Systems.UI.Taskpad.TaskpadControl c = new global::Selsania.Flux.Core.Systems.UI.Taskpad.TaskpadControl(ID, title, ascx);
-			return c;
+			return new global::Selsania.Flux.Core.Systems.UI.Taskpad.TaskpadControl(ID, title, ascx);
 		}
 	}
 }

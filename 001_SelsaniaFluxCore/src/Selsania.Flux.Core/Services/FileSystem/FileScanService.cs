@@ -16,16 +16,14 @@ namespace Selsania.Flux.Core.Services.FileSystem
             SearchDirectory(Path, FileMask, files, false);
             foreach (string file in files)
             {
-                FileInfo finfo = new FileInfo(file);
-                returnvalue.Add(finfo);
+                returnvalue.Add(new FileInfo(file));
             }
             return returnvalue;
         }
 
         public List<FileInfo> GetFilesInWebPath(string Path, string FileMask)
         {
-            string p = HttpContext.Current.Server.MapPath(Path);
-            return GetFilesInPath(p, FileMask);
+            return GetFilesInPath(HttpContext.Current.Server.MapPath(Path), FileMask);
         }
 
         public StringCollection SearchFilesInPath(string Path, string FileMask, bool IncludeSubDirs)
@@ -37,8 +35,7 @@ namespace Selsania.Flux.Core.Services.FileSystem
 
         public StringCollection SearchFilesInWebPath(string WebPath, string FileMask, bool IncludeSubDirs)
         {
-            string p = HttpContext.Current.Server.MapPath(WebPath);
-            return SearchFilesInPath(p, FileMask, IncludeSubDirs);
+            return SearchFilesInPath(HttpContext.Current.Server.MapPath(WebPath), FileMask, IncludeSubDirs);
         }
 
 

@@ -17,8 +17,7 @@ namespace Selsania.Flux.Core.Services.FileSystem
         /// <returns></returns>
         public List<FileInfo> SortData(List<FileInfo> input, string Expression, DataSortDirection Direction)
         {
-            string e = Expression.ToUpper();
-            switch (e)
+            switch (Expression.ToUpper())
             {
                 case "NAME":
                     if (Direction == DataSortDirection.ASCENDING)

@@ -23,8 +23,7 @@ namespace Selsania.Flux.Core.Services.MailHandlers
 
                 if (FluxConfig.MailUsername != "")
                 {
-                    var netcred = new NetworkCredential(FluxConfig.MailUsername, FluxConfig.MailPassword);
-                    client.Credentials = netcred;
+                    client.Credentials = new NetworkCredential(FluxConfig.MailUsername, FluxConfig.MailPassword);
                 }
 
                 client.Send(message);

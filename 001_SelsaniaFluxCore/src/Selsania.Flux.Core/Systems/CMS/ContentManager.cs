@@ -497,8 +497,7 @@ namespace Selsania.Flux.Core.Systems.CMS
                 cmd.Parameters.Add(SQLUtility.ParameterIn("@cid", SqlDbType.Int, 4, ContentID));
                 cmd.Parameters.Add(SQLUtility.ParameterIn("@newname", SqlDbType.NVarChar, 100, NewName));
                 cmd.ExecuteNonQuery();
-                bool good = RewritePaths(ContentID);
-                if (!good)
+                if (!RewritePaths(ContentID))
                     throw new Exception("Couldn't re-write paths");
                 EndTransaction(EndTransactionMode.COMMIT);
                 ReleaseConnection();
@@ -539,8 +538,7 @@ namespace Selsania.Flux.Core.Systems.CMS
                     cmd.Parameters.Add(SQLUtility.ParameterIn("@cid", SqlDbType.Int, 4, co.PK_ID));
                     cmd.Parameters.Add(SQLUtility.ParameterIn("@newpath", SqlDbType.NVarChar, 4000, parentpath));
                     cmd.ExecuteNonQuery();
-                    bool good = RewritePaths(co.PK_ID);
-                    if (!good)
+                    if (!RewritePaths(co.PK_ID))
                         throw new Exception("Couldn't recurse rewrite paths");
                     
                 }
@@ -680,8 +678,7 @@ namespace Selsania.Flux.Core.Systems.CMS
                     ContentObject[] children = AdxGetByParentID(obj.PK_ID, ContentObjectSortOrder.RANK, DataSortDirection.ASCENDING);
                     foreach (ContentObject co in children)
                     {
-                        bool good = Delete(co.PK_ID);
-                        if (!good)
+                        if (!Delete(co.PK_ID))
                             throw new Exception("Delete failed on content item");
                     }
                     ClearWorkflowFor(ContentID);

@@ -84,8 +84,7 @@ namespace Selsania.Flux.Core.Systems.Workflow
 					WorkflowMethodUI WM = (WorkflowMethodUI) System.Attribute.GetCustomAttribute(TMI, typeof(WorkflowMethodUI));
 					if (WM != null)
 					{
-						WorkflowUIMethodInfo WFI = new WorkflowUIMethodInfo(TMI.Name, WM.FriendlyMethodName);
-						return WFI;
+						return new WorkflowUIMethodInfo(TMI.Name, WM.FriendlyMethodName);
 					}
 					return null;
 				}
@@ -135,8 +134,7 @@ namespace Selsania.Flux.Core.Systems.Workflow
 					WorkflowTaskableMethod WM = (WorkflowTaskableMethod) System.Attribute.GetCustomAttribute(TMI, typeof(WorkflowTaskableMethod));
 					if (WM != null)
 					{
-						WorkflowTaskableMethodInfo WFI = new WorkflowTaskableMethodInfo(TMI.Name, WM.FriendlyMethodName);
-						return WFI;
+						return new WorkflowTaskableMethodInfo(TMI.Name, WM.FriendlyMethodName);
 					}
 					return null;
 				}
@@ -185,8 +183,7 @@ namespace Selsania.Flux.Core.Systems.Workflow
 					WorkflowMethod WM = (WorkflowMethod) System.Attribute.GetCustomAttribute(TMI, typeof(WorkflowMethod));
 					if (WM != null)
 					{				
-						WorkflowMethodInfo WFI = new WorkflowMethodInfo(TMI.Name, WM.FriendlyMethodName, WM.ConfigurationClassName);
-						return WFI;
+						return new WorkflowMethodInfo(TMI.Name, WM.FriendlyMethodName, WM.ConfigurationClassName);
 					}
 					return null;
 				}

@@ -32,7 +32,7 @@ namespace Selsania.Flux.Core.UI.Controls
 				return (bool) o;
 			}
 			set {
-				ViewState["OverwriteFiles"] = (object) value;
+				ViewState["OverwriteFiles"] = value;
 			}
 		}
 
@@ -48,7 +48,7 @@ namespace Selsania.Flux.Core.UI.Controls
 				return (bool) o;
 			}
 			set {
-				ViewState["CanSelect"] = (object) value;
+				ViewState["CanSelect"] = value;
 			}
 		}
 
@@ -64,7 +64,7 @@ namespace Selsania.Flux.Core.UI.Controls
 				return (bool) o;
 			}
 			set {
-				ViewState["CanClear"] = (object) value;
+				ViewState["CanClear"] = value;
 			}
 		}
 
@@ -80,7 +80,7 @@ namespace Selsania.Flux.Core.UI.Controls
 				return (bool) o;
 			}
 			set {
-				ViewState["CanPreview"] = (object) value;
+				ViewState["CanPreview"] = value;
 			}
 		}
 
@@ -96,7 +96,7 @@ namespace Selsania.Flux.Core.UI.Controls
 				return (bool) o;
 			}
 			set {
-				ViewState["CanUpload"] = (object) value;
+				ViewState["CanUpload"] = value;
 			}
 		}
 
@@ -112,7 +112,7 @@ namespace Selsania.Flux.Core.UI.Controls
 				return (string) o;
 			}
 			set {
-				ViewState["UploadLocation"] = (object) value;
+				ViewState["UploadLocation"] = value;
 			}
 		}
 
@@ -128,7 +128,7 @@ namespace Selsania.Flux.Core.UI.Controls
 				return (string) o;
 			}
 			set {
-				ViewState["SelectLocation"] = (object) value;
+				ViewState["SelectLocation"] = value;
 			}
 		}
 
@@ -144,7 +144,7 @@ namespace Selsania.Flux.Core.UI.Controls
 				return (string) o;
 			}
 			set {
-				ViewState["Filename"] = (object) value;
+				ViewState["Filename"] = value;
 				
 				if (SelectedText != null)
 					SelectedText.Text = value; 

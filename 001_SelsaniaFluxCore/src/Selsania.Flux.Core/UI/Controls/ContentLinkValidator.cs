@@ -21,8 +21,7 @@ namespace Selsania.Flux.Core.UI.Controls
             base.AddAttributesToRender(writer);
             if (RenderUplevel)
             {
-                string clientFunctionName = "CL_Validate";
-                writer.AddAttribute("evaluationfunction", clientFunctionName);
+                writer.AddAttribute("evaluationfunction", "CL_Validate");
             }
         }
 

@@ -25,8 +25,7 @@ namespace Selsania.Flux.Core.UI.Controls
 			{
 				try
 				{
-					DateTime dt = DateTime.Parse( this.Text );
-					return dt;
+					return DateTime.Parse( this.Text );
 				}
 				catch
 				{

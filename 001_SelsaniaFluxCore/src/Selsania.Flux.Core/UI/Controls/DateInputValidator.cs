@@ -39,7 +39,7 @@ namespace Selsania.Flux.Core.UI.Controls
 			try
 			{
 				if (AllowNulls && GetControlValidationValue(ControlToValidate) == "") return true;
-				DateTime dt = DateTime.Parse(GetControlValidationValue(ControlToValidate));
+				DateTime.Parse(GetControlValidationValue(ControlToValidate));
 				return true;
 			}
 			catch

@@ -35,8 +35,7 @@ namespace Selsania.Flux.Core.UI.Controls {
 				if(cs == null) return DataSortDirection.ASCENDING;
 				else {
 					try {
-						DataSortDirection csd = (DataSortDirection)Enum.Parse(typeof(DataSortDirection),cs, true);
-						return csd;
+						return (DataSortDirection)Enum.Parse(typeof(DataSortDirection),cs, true);
 					} catch {
 						return DataSortDirection.ASCENDING;
 					}
@@ -211,8 +210,7 @@ namespace Selsania.Flux.Core.UI.Controls {
 		}
 		private void StandardDataGrid_ItemCreated(object sender, DataGridItemEventArgs e) {
 			if(e.Item.ItemType == ListItemType.Header) {
-				foreach(TableCell t in e.Item.Cells) {
-					TableCell tableCell = t;
+				foreach(TableCell tableCell in e.Item.Cells) {
 					if (tableCell.Controls.Count > 0) {
 						if(tableCell.Controls[0] is LinkButton) {
 							LinkButton l = (LinkButton) tableCell.Controls[0];

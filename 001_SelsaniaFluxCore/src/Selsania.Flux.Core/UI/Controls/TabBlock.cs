@@ -24,7 +24,7 @@ namespace Selsania.Flux.Core.UI.Controls
 				{
 					_tabs = new TabCollection();
 					if( IsTrackingViewState )
-						((IStateManager)_tabs).TrackViewState();
+						_tabs.TrackViewState();
 				}
 				return _tabs;
 			}
@@ -32,8 +32,7 @@ namespace Selsania.Flux.Core.UI.Controls
 
 		private string SetTabActiveScript(Tab t)
 		{
-			string script = string.Format("__Flux_SetActiveTab('{0}', '{1}', '{2}');", t.ContainerID + "tab", this.ClientID + "hidden", t.ContainerID);
-			return script;
+			return string.Format("__Flux_SetActiveTab('{0}', '{1}', '{2}');", t.ContainerID + "tab", this.ClientID + "hidden", t.ContainerID);
 		}
 
 		protected override void Render(HtmlTextWriter writer)
@@ -145,7 +144,7 @@ namespace Selsania.Flux.Core.UI.Controls
 
 			// If we have some saved state, load it
 			if(tabsState != null)
-				((IStateManager)Tabs).LoadViewState(tabsState);
+				Tabs.LoadViewState(tabsState);
 		}
 
 		protected override object SaveViewState()
@@ -157,7 +156,7 @@ namespace Selsania.Flux.Core.UI.Controls
 
 			if (_tabs != null)
 			{
-				tabsState = ((IStateManager)_tabs).SaveViewState();
+				tabsState = _tabs.SaveViewState();
 			}
 
 			// If both the base control and the tabs have no state,
@@ -182,7 +181,7 @@ namespace Selsania.Flux.Core.UI.Controls
 		{
 			base.TrackViewState();
 			if(_tabs != null)
-				((IStateManager)_tabs).TrackViewState();
+				_tabs.TrackViewState();
 
 		}
 

@@ -120,7 +120,7 @@ namespace Selsania.Flux.Core.Systems.CMS.TemplateGallery {
             XmlNode n;
 
             foreach (XmlNode relationship in utility.GetSafeChildren(doc, "/NodeType/Relationships")) {
-                n = (XmlNode)relationship;
+                n = relationship;
 
                 if (n.Name == "Deny")
                     _RelationCommands.Add(new ContentTypeRelationshipInfo(ContentTypeRelationshipAction.Deny, n.InnerText));
@@ -130,7 +130,7 @@ namespace Selsania.Flux.Core.Systems.CMS.TemplateGallery {
             }
 
             foreach (XmlNode t in utility.GetSafeChildren(doc, "/NodeType/StaticData")) {
-                n = (XmlNode)t;
+                n = t;
                 _Fields.Add(n.Name, n.InnerText);
             }
         }

@@ -68,8 +68,7 @@ namespace Selsania.Flux.Core.Systems.CMS.TemplateGallery
             var fp = fs.SearchFilesInWebPath("~/settings/types", "*.type.config", true);
             foreach (string filepath in fp)
             {
-                var nc = new ContentType(filepath);
-                _ContentTypes.Add(nc);
+                _ContentTypes.Add(new ContentType(filepath));
             }
 
             // Inter-relate them as they appear by parent name
