@@ -81,9 +81,9 @@ namespace Selsania.Flux.Core.Codons.Asset
 			foreach (string a in values)
 			{
 				string cmp = a.ToUpper();
-				if (cmp == "ROOT") ret = ret | 1;
-				if (cmp == "FILE") ret = ret | 2;
-				if (cmp == "FOLDER") ret = ret | 4;
+				if (cmp == "ROOT") ret = ret | (int)AssetActionUse.ROOT;
+				if (cmp == "FILE") ret = ret | (int)AssetActionUse.FILE;
+				if (cmp == "FOLDER") ret = ret | (int)AssetActionUse.FOLDER;
 			}
 			return ret;
 		}

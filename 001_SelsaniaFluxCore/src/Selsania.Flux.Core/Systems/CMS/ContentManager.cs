@@ -344,7 +344,7 @@ namespace Selsania.Flux.Core.Systems.CMS
 
         protected void ClearWorkflowFor(int ContentID)
         {
-            WorkflowEngine wfEngine = new WorkflowEngine("ContentManagement");
+            WorkflowEngine wfEngine = new WorkflowEngine(Constants.CMSWorkflowID);
             wfEngine.ClearProcessingFor(ContentID);
         }
 
@@ -370,7 +370,7 @@ namespace Selsania.Flux.Core.Systems.CMS
             }
             if (WorkflowDefinition != -1)
             {
-                WorkflowEngine wfEngine = new WorkflowEngine("ContentManagement");
+                WorkflowEngine wfEngine = new WorkflowEngine(Constants.CMSWorkflowID);
                 wfEngine.BeginProcessing(WorkflowDefinition, ContentID, obj.NodeTitle);
             }
             else

@@ -154,10 +154,10 @@ namespace Selsania.Flux.Core.Systems.CMS
             _PublishStartDT = SQLUtility.DBNull(row["PublishStartDT"], DateTime.Now);
             _HasEmbargoEnd = SQLUtility.DBNull(row["HasEmbargoEnd"], false);
             _PublishUntilDT = SQLUtility.DBNull(row["PublishUntilDT"], DateTime.Now);
-            _ExpiryActionID = (ContentExpiryMode)SQLUtility.DBNull(row["ExpiryActionID"], -1);
+            _ExpiryActionID = (ContentExpiryMode)SQLUtility.DBNull(row["ExpiryActionID"], (int)ContentExpiryMode.NOTHING);
             _ExpiryActionDataID = SQLUtility.DBNull(row["ExpiryActionDataID"], -1);
             _XMLData = SQLUtility.DBNull(row["XMLData"], "");
-            _WorkflowStatus = (ContentObjectStatus)SQLUtility.DBNull(row["WorkflowStatus"], 0);
+            _WorkflowStatus = (ContentObjectStatus)SQLUtility.DBNull(row["WorkflowStatus"], (int)ContentObjectStatus.CHECKEDIN);
             _FK_CheckedOutTo = SQLUtility.DBNull(row["FK_CheckedOutTo"], -1);
             _VersionNumber = SQLUtility.DBNull(row["VersionNumber"], -1);
             foreach (string id in SQLUtility.DBNull(row["DataTaxonomyCategories"], "").Split(','))
