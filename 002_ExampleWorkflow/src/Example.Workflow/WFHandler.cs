@@ -23,7 +23,7 @@ namespace Example.Workflow
     /// </summary>
     public class WFHandler : FluxBaseHandler
     {
-        private TelephoneBookEntry _TeleBook = null;
+        private TelephoneBookEntry _Entry = null;
 
         #region Overridden Data Dictionary items
 
@@ -49,18 +49,18 @@ namespace Example.Workflow
         /// </summary>
         /// <param name="DataID"></param>
         /// <returns></returns>
-        private TelephoneBookEntry GetTeleBook(int DataID)
+        private TelephoneBookEntry GetEntry(int DataID)
         {
-            if (_TeleBook == null || _TeleBook.PK_ID != DataID)
+            if (_Entry == null || _Entry.PK_ID != DataID)
             {
                 TelephoneBook teleMan = new TelephoneBook();
-                _TeleBook = teleMan.GetTelephoneBookByID(DataID);
+                _Entry = teleMan.GetTelephoneBookByID(DataID);
             }
 
-            if (_TeleBook == null)
+            if (_Entry == null)
                 return null;
             else
-                return _TeleBook;
+                return _Entry;
         }
 
         /// <summary>
@@ -71,14 +71,14 @@ namespace Example.Workflow
         /// <returns></returns>
         public override string DataDictionaryItem(string Key, int DataID)
         {
-            TelephoneBookEntry tele = GetTeleBook(DataID);
-            if (tele == null) return "";
+            TelephoneBookEntry entry = GetEntry(DataID);
+            if (entry == null) return "";
             switch (Key)
             {
-                case "PK_ID": return tele.PK_ID.ToString();
-                case "Name": return tele.Name;
-                case "Tel": return tele.Tel;
-                case "Notes": return tele.Notes;
+                case "PK_ID": return entry.PK_ID.ToString();
+                case "Name": return entry.Name;
+                case "Tel": return entry.Tel;
+                case "Notes": return entry.Notes;
                 case "SuperUserEmail": return "superuser@mail.example";
             }
 
