@@ -368,7 +368,6 @@ namespace Selsania.Flux.Core.UI.Controls
             try
             {
                 expiryMode = (ContentExpiryMode)int.Parse(_expiryAction.SelectedValue);
-
             }
             catch { expiryMode = ContentExpiryMode.NOTHING; }
             return expiryMode;
